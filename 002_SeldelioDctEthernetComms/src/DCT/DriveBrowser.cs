@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Timers;
+using System.Windows;
+using Seldelio.DctEthernetComms.Common;
+using Seldelio.DctEthernetComms.Interfaces;
+using Seldelio.DctEthernetComms.Protocols.Messages;
+
+namespace Seldelio.DctEthernetComms.DCT
+{
+    public class DriveBrowser : IDriveBrowser4
+    {
+        /// <summary>
+        /// Static, so the duplicate check and add are serialised across every DriveBrowser
+        /// instance, because they share one UDP manager.
+        /// </summary>
+        private static readonly object _driveListLocker = new object();
+        private SeldelioUdpClientManager seldelioUdpClientManager;
+        public event EventHandler OnDriveSelected;
+        private ObservableCollection<ISimpleDriveInfo> driveList;
+        public Exception Error { get; private set; }
+        public ObservableCollection<ISimpleDriveInfo> DriveList
+        {
+            get
+            {
+                return this.driveList;
+            }
+        }
+
+        public ObservableCollection<IPAddress> SubnetsToScan
+        {
+            get
+            {
+                // Always null; the subnet to scan is set through SubnetToScan instead.
+                return null;
+            }
+        }
+
+        private ISimpleDriveInfo selectedDrive;
+        public ISimpleDriveInfo SelectedDrive
+        {
+            get { return selectedDrive; }
+
+            // Setting the drive rebuilds the key/value list before OnDriveSelected fires, so
+            // handlers see the new drive's settings.
+            set
+            {
+                this.selectedDrive = value;
+                this.PopulateSelectedDriveInfoKeyValuePairs();
+                this.OnDriveSelected?.Invoke(this, new EventArgs());
+            }
+        }
+
+        private List<KeyValuePair<string, string>> selectedDriveInfoKeyValuePairs = new List<KeyValuePair<string, string>>();
+        public List<KeyValuePair<string, string>> SelectedDriveAllSettingsKVP
+        {
+            get
+            {
+                return this.selectedDriveInfoKeyValuePairs;
+            }
+        }
+
+
+        public bool ScanSubNet { get; set; }
+        public string SubnetToScan 
+        { 
+            get
+            {
+                return this.seldelioUdpClientManager.SubnetToScan;
+            }
+            set
+            {
+                this.seldelioUdpClientManager.SubnetToScan = value;
+            }
+        }
+
+
+
+        public DriveBrowser()
+        {
+            this.driveList = new ObservableCollection<ISimpleDriveInfo>();
+            seldelioUdpClientManager = SeldelioUdpClientManager.Instance;
+            seldelioUdpClientManager.UdpMessageReceived += this.SeldelioUdpClientManager_UdpMessageReceived;
+        }
+        /// <summary>
+        ///     When i recieve an Udp message, create a drive List.
+        /// </summary>
+        /// <param name="sender">SeldelioUdpClient</param>
+        /// <param name="e">MessageRecievedEventArgs</param>
+        private void SeldelioUdpClientManager_UdpMessageReceived(object sender, MessageReceivedEventArgs e)
+        {
+            // The sender is typed as Object in the event handler, so to access its properties, we can cast it. 
+            var senderAsSeldelioUdpClient = sender as SeldelioUdpClient;
+            var udpReply = e.DeviceUdpReply;
+            //Quit Here...
+            if (udpReply == null) return;
+            // Throws if the sender is not a SeldelioUdpClient, because the "as" cast gives null and
+            // the adapter fields are then read from it.
+            ISimpleDriveInfo tmp = new SimpleDriveInfo(udpReply, senderAsSeldelioUdpClient.AdapterIpAddress, senderAsSeldelioUdpClient.AdapterSubnetMask, senderAsSeldelioUdpClient.AdapterName);
+
+            lock (_driveListLocker)
+            {
+                //Stops Duplications..
+                if (!DriveList.Contains(tmp))
+                {
+                    // ObservableCollection is bound to the WPF UI, so it is changed only on the
+                    // dispatcher thread; Invoke blocks this receive thread while the lock is still
+                    // held.
+                    Application.Current.Dispatcher.Invoke(delegate
+                    {
+                        DriveList.Add(tmp);
+                    });
+                }
+            }
+        }
+
+        /// <summary>
+        /// find drives
+        /// </summary>
+        public void FindDrives()
+        {
+            Global.UDP_DCT_SocketError = false;
+
+            // Clearing the list first means drives that stop replying disappear; replies then
+            // arrive one by one through the UDP event.
+            this.DriveList.Clear();
+            this.seldelioUdpClientManager.FindDrives(this.ScanSubNet);
+        }
+
+
+
+        public void FindDriveByIpAddress(IPAddress ipaddress)
+        {
+            this.DriveList.Clear();
+            this.seldelioUdpClientManager.FindDriveByIpAddress(ipaddress);
+        }
+
+        public void UpdateDriveSettings(ISimpleDriveInfo3 updatedSimpleDriveInfo, IPAddress originalIpAddress, bool saveToFlash)
+        {
+            seldelioUdpClientManager.UpdateDriveSettings(updatedSimpleDriveInfo, originalIpAddress, saveToFlash);
+            // Gives the drive time to apply the new settings before it is scanned again; a failed
+            // refresh is ignored.
+            Thread.Sleep(500);
+            try
+            {
+                string macId = updatedSimpleDriveInfo.MacIdString;
+                ForceDriveRefresh(macId);
+            }
+            catch
+            {
+
+            }
+        }
+
+
+        public void ForceDriveRefresh(string macId)
+        {
+            try
+            {
+                // The rescan is asynchronous, so the drive is chosen 50 ms later from whatever
+                // replies have come in by then; if the drive has not answered yet, SelectedDrive
+                // becomes null.
+                FindDrives();
+
+                System.Timers.Timer timer = new System.Timers.Timer();
+                timer.Interval = 50;
+                timer.Elapsed += new ElapsedEventHandler((sender, args) =>
+                {
+                    timer.Stop();
+                    timer = null;
+                    // Runs on a timer thread, not the UI thread. The cast throws if any listed
+                    // drive does not implement ISimpleDriveInfo3.
+                    SelectedDrive = DriveList.Where(d => ((ISimpleDriveInfo3)d).MacIdString == macId).FirstOrDefault();
+                });
+                timer.Start();
+            }
+            catch
+            {
+
+            }
+        }
+        public void GotoDriveWebPage(ISimpleDriveInfo4 drive)
+        {
+            Process.Start("http://" + (drive.IpAddress).ToString());
+        }
+
+        public void WinkDrive(ISimpleDriveInfo drive)
+        {
+            this.seldelioUdpClientManager.WinkDrive(drive);
+        }
+
+        private void PopulateSelectedDriveInfoKeyValuePairs()
+        {
+            // The old list is kept when the new selection is null or has no MAC id.
+            if (this.SelectedDrive != null && this.SelectedDrive.MacId != null)
+            {
+                this.selectedDriveInfoKeyValuePairs.Clear();
+                foreach (PropertyInfo pi in this.SelectedDrive.GetType().GetProperties())
+                {
+                    try
+                    {
+                        // A property whose value is null, or whose getter throws, is skipped
+                        // through the empty catch and not listed.
+                        var prop = new KeyValuePair<string, string>(pi.Name, pi.GetValue(this.SelectedDrive).ToString());
+                        this.selectedDriveInfoKeyValuePairs.Add(prop);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            this.seldelioUdpClientManager.UdpMessageReceived -= SeldelioUdpClientManager_UdpMessageReceived;
+            // Disposes the shared singleton UDP manager, which affects any other DriveBrowser that
+            // uses it.
+            seldelioUdpClientManager.Dispose();
+        }
+    }
+}
