@@ -8,7 +8,7 @@ namespace Seldelio.DctEthernetComms.Interfaces
     /// Manages the local firmware store and creates the upgrader that matches each drive type, so
     /// callers never pick an upgrader themselves.
     /// </summary>
-    public interface IDriveFirmwareManager
+    public interface IDriveFirmwareManager : IDisposable
     {
         /// <summary>
         /// Returns a collection of all VALID firmware files in the subfolder

@@ -10,7 +10,7 @@ namespace Seldelio.DctEthernetComms.Interfaces
     /// Base scope contract; each numbered interface below only adds members, so older consumers
     /// keep working.
     /// </summary>
-    public interface IDriveScope
+    public interface IDriveScope : IDisposable
     {
         /// <summary>
         /// Returns the raw trace bytes as they arrive from the drive, with no parsing.
@@ -213,13 +213,16 @@ namespace Seldelio.DctEthernetComms.Interfaces
     public enum TimeTickEnum
     {
         WAV,
-        T1
+        T1,
+        Wav = WAV,
+        Stack = T1
     };
 
     public enum TriggerDirectionEnum
     {
         RISING,
-        FALLING
+        FALLING,
+        Rising = RISING
     };
 
     /// <summary>
@@ -231,6 +234,12 @@ namespace Seldelio.DctEthernetComms.Interfaces
         ON_STOP,
         TRIGGER,
         AUTO,
-        SCROLLING
+        SCROLLING,
+        Normal = ON_START,
+        Single = ON_STOP,
+        Edge = TRIGGER,
+        Auto = AUTO,
+        Roll = SCROLLING,
+        SnapShot
     };
 }

@@ -7,7 +7,7 @@ namespace Seldelio.DctEthernetComms.Interfaces
     /// <summary>
     /// Paths on the drive use "/" for the root; disk names a storage area on the drive.
     /// </summary>
-    public interface IFileBrowser
+    public interface IFileBrowser : IDisposable
     {
         /// <summary>
         /// Get the list full list of files from the drive. This is a mock up function

@@ -8,7 +8,7 @@ namespace Seldelio.DctEthernetComms.Interfaces
     /// Transfers are asynchronous: results come through the Completed events, and failures through
     /// Error.
     /// </summary>
-    public interface IFileTransfer
+    public interface IFileTransfer : IDisposable
     {
         event EventHandler<UploadCompletedEventArgs> UploadCompleted;
         event EventHandler<UploadProgressEventArgs> UploadProgress;

@@ -13,6 +13,10 @@ namespace Seldelio.DctEthernetComms.Interfaces
         AC30PNIO,
         AC15_FR1,
         AC15_AC20,        
-        UNKNOWN
+        UNKNOWN,
+        AC30,
+        T21X,
+        DCT,
+        iPDM
     }
 }
