@@ -6,9 +6,9 @@ namespace AC30Scope
 {
     class WizardManager : IProjectArchiveSvcFactoryProvider
     {
-        private IProjectArchiveSvcFactory1 projectArchiveSvcFactory;
+        private IProjectArchiveSvcFactory4 projectArchiveSvcFactory;
 
-        public IProjectArchiveSvcFactory1 ProjectArchiveSvcFactory
+        public IProjectArchiveSvcFactory4 ProjectArchiveSvcFactory
         {
             get
             {

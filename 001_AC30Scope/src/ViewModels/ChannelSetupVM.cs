@@ -1,9 +1,7 @@
 using Microsoft.Win32;
 using Seldelio.Common.Command;
 using Seldelio.DctEthernetComms.Common;
-using Seldelio.DctEthernetComms.DriveMenu;
 using Seldelio.DctEthernetComms.Interfaces;
-using Seldelio.DctEthernetComms.ViewModels;
 using SciChart.Charting.Model;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes;

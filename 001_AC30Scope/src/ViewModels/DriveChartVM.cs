@@ -30,7 +30,7 @@ namespace AC30Scope.ViewModels
         RelayCommand zoomFullCommand;
         string errorMessage;
         IProjectArchiveSvcFactoryProvider projectArchiveSvcFactoryProvider;
-        IDriveChart driveChart;
+        IDriveScope1 driveChart;
         ObservableCollection<ChannelDataVM> channelDataVMCollection = new ObservableCollection<ChannelDataVM>();
         /// <summary>
         /// ZoomFull writes (1,1) here, and the view reads it through the ZoomLevel binding.

@@ -753,7 +753,7 @@ namespace AC30Scope.ViewModels
             // Each channel object gets its position (0, 1, 2 ...) written into Index, the same
             // order in which ReadScopeData fills the series.
             uint count = 0;
-            foreach (var data in multiDriveScope.ChannelCollection)
+            foreach (IScopeChannel3 data in multiDriveScope.ChannelCollection)
             {
                 data.Index = count;
                 ChannelDataVM vm = new ChannelDataVM(1, data);

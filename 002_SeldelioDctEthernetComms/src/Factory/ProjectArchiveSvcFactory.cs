@@ -10,7 +10,7 @@ namespace Seldelio.DctEthernetComms.Factory
     /// Hands out one shared instance per service and builds a new scope object on every call;
     /// Dispose releases only the four objects kept by the Destroy methods.
     /// </summary>
-    public class ProjectArchiveSvcFactory : IProjectArchiveSvcFactory4, IProjectArchiveSvcFactory3
+    public class ProjectArchiveSvcFactory : IProjectArchiveSvcFactory4, IProjectArchiveSvcFactory3, System.IDisposable
     {
 
         private IDriveBrowser driveBrowser;
