@@ -36,16 +36,6 @@ namespace SciChart.Data.Model
     /// </summary>
     public class DoubleRange : IRange
     {
-        public DoubleRange()
-        {
-        }
-
-        public DoubleRange(double min, double max)
-        {
-            this.Min = min;
-            this.Max = max;
-        }
-
         /// <summary>Start of the range.</summary>
         public double Min { get; set; }
 
@@ -71,7 +61,7 @@ namespace SciChart.Data.Model
         public IRange GrowBy(double minFraction, double maxFraction)
         {
             double diff = this.Max - this.Min;
-            return new DoubleRange(this.Min - diff * minFraction, this.Max + diff * maxFraction);
+            return new DoubleRange().SetMinMax(this.Min - diff * minFraction, this.Max + diff * maxFraction);
         }
 
         /// <summary>

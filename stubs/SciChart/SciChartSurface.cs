@@ -32,7 +32,7 @@ namespace SciChart.Charting.Visuals
         /// </summary>
         public static string VersionAndLicenseInfo
         {
-            get { return "Charting stand-in " + VersionInfo + ": unlicensed, draws no charts."; }
+            get { return "Unlicensed SciChart stand-in " + VersionInfo + ": it draws no charts."; }
         }
 
         /// <summary>
