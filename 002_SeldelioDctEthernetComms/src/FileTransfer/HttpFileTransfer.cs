@@ -155,8 +155,8 @@ namespace Seldelio.DctEthernetComms.FileTransfer
             webClient.Headers.Add("Content-Type", "multipart/form-data; boundary=" + boundary);
 
             // The file bytes are turned into a string and back with the client's encoding to fit
-            // the text template, so binary content can change on the way unless that encoding maps
-            // every byte value one to one.
+            // the text template; HttpFactory's client uses ISO-8859-1, which maps every byte value
+            // to the character of the same code and back, so binary files arrive intact.
             string fileToUpload = webClient.Encoding.GetString(file);
 
             string mimeType = MimeTypeLookup.GetMimeTypeFromFileName(filename);
@@ -219,8 +219,8 @@ namespace Seldelio.DctEthernetComms.FileTransfer
         }
 
          /// <summary>
-         /// Shared by both upload paths. The event is raised before the client is disposed, so
-         /// subscribers see args still valid; a successful upload sends default-constructed args.
+         /// Shared by both upload paths. The client is released before the event is raised, so a
+         /// subscriber may start the next transfer; a successful upload sends default-constructed args.
          /// </summary>
          void WebClient_UploadDataCompleted(object sender, UploadDataCompletedEventArgs e)
         {
@@ -260,9 +260,6 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 args.Success = false;
             }
 
-            if (UploadCompleted != null)
-                UploadCompleted(this, args);
-  
             if (webClient != null)
             {
                 webClient.UploadProgressChanged -= WebClient_UploadProgressChanged;
@@ -271,6 +268,9 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 webClient.Dispose();
                 webClient = null;
             }
+
+            if (UploadCompleted != null)
+                UploadCompleted(this, args);
         }
         
         /// <summary>
@@ -377,11 +377,8 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 args.Success = false;
             }
 
-            if (DownloadCompleted != null)
-                DownloadCompleted(this, args);
-
-            // Cleanup runs after subscribers are told, so a subscriber starting a new transfer in
-            // its handler will have its new client disposed here.
+            // Cleanup runs before subscribers are told, so a subscriber may start a new transfer
+            // in its handler without its new client being disposed here.
             if (webClient != null)
             {
                 webClient.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
@@ -390,6 +387,9 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 webClient.Dispose();
                 webClient = null;
             }
+
+            if (DownloadCompleted != null)
+                DownloadCompleted(this, args);
         }
 
         /// <summary>
