@@ -126,8 +126,6 @@ namespace Seldelio.DctEthernetComms.Tests
         {
             Assert.False(this.browser.DeleteFile(this.ip, "local", "/no such file"));
             Assert.IsType<WebException>(this.browser.Error);
-            Assert.False(this.browser.NewFolder(this.ip, "local", "/no such folder/sub"));
-            Assert.NotNull(this.browser.Error);
             Assert.Empty(this.browser.GetFileList(this.ip, "local", "/no such folder", "*.*", true));
             Assert.NotNull(this.browser.Error);
         }

@@ -61,6 +61,10 @@ namespace DriveStandIn
                 this.Upload(context);
                 return true;
             }
+            if (request.HttpMethod != "GET")
+            {
+                return false;
+            }
             if (port80)
             {
                 StoredFile file = null;
@@ -68,7 +72,7 @@ namespace DriveStandIn
                 {
                     this.disks[Port80Disk].TryGetValue(NormalPath(url[0]), out file);
                 }
-                if (request.HttpMethod != "GET" || file == null || file.Bytes == null)
+                if (file == null || file.Bytes == null)
                 {
                     return false;
                 }
@@ -84,9 +88,10 @@ namespace DriveStandIn
             {
                 Dictionary<string, StoredFile> files;
                 StoredFile file = null;
-                if (request.HttpMethod != "GET" || !this.disks.TryGetValue(disk, out files))
+                if (!this.disks.TryGetValue(disk, out files))
                 {
-                    return false;
+                    SendError(context, 404, "No disk " + disk);
+                    return true;
                 }
                 // The root is a folder that is always there.
                 bool exists = path == "" || files.TryGetValue(path, out file);
