@@ -12,7 +12,15 @@ using System.Xml;
 
 namespace Seldelio.DctEthernetComms.ParameterService
 {
-    public class DriveParameterServiceAC10 : IDriveParameterService4
+    /// <summary>
+    /// Parameters of a drive over HTTP (port 80), keyed by its IP address. Requests:
+    /// get_params.json?n0=T0&amp;n1=T1&amp;... asks for several entries at once, each T being a tag
+    /// (its value), tag + 10000 (its value with a timestamp) or tag + 20000 (its name info); the
+    /// replies are described in ParameterValueInfoCollection and ParameterNameInfoCollection.
+    /// parameters.cgi?V{tag}={value} stores a value, and with a further get_params query part
+    /// also answers as get_params.json does. menus.json gives the menu tree (see Menu).
+    /// </summary>
+    public class DriveParameterServiceAC10 : IDriveParameterService4, IDriveScopeParameterTags
     {
         /// <summary>
         /// This is the most tags sent in one batched value request.
@@ -49,6 +57,14 @@ namespace Seldelio.DctEthernetComms.ParameterService
         public DriveParameterServiceAC10()
         {
             PopulateTagDictionary();
+        }
+
+        /// <summary>
+        /// The scope parameter tags read from Resources.ScopeParameterTags.
+        /// </summary>
+        public Dictionary<ParameterTagsEnum, long> ScopeParameterTags
+        {
+            get { return tagDictionary; }
         }
 
         /// <summary>
