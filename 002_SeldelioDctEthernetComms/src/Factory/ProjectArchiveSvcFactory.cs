@@ -20,6 +20,7 @@ namespace Seldelio.DctEthernetComms.Factory
         private IFileTransfer fileTransfer;
 
         private IDriveParameterServiceProxy driveParameterServiceProxy;
+        private IDriveParameterService driveParameterService;
 
         /// <summary>
         /// IfileTransfer implementation object
@@ -88,6 +89,19 @@ namespace Seldelio.DctEthernetComms.Factory
                 driveParameterServiceProxy = new DriveParameterServiceProxy();
             }
             return driveParameterServiceProxy;
+        }
+
+        /// <summary>
+        /// IDriveParameterService implementation object, keyed by the drive's IP address
+        /// </summary>
+        /// <returns></returns>
+        public IDriveParameterService CreateDriveParameterService()
+        {
+            if (driveParameterService == null)
+            {
+                driveParameterService = new DriveParameterServiceAC10();
+            }
+            return driveParameterService;
         }
 
         /// <summary>
