@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Proxies;
 using System.Xml;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.ParameterService;
+using Seldelio.DctEthernetComms.Scope;
 using Xunit;
 
 namespace Seldelio.DctEthernetComms.Tests
@@ -112,6 +113,18 @@ namespace Seldelio.DctEthernetComms.Tests
             Assert.True(proxy.IsWebServerEnabled(drive));
             proxy.SetParameterValue(drive, 3042, "1");
             Assert.False(proxy.IsWebServerEnabled(drive));
+        }
+
+        [Fact]
+        public void ScopeSettingsReadThroughTheProxyTags()
+        {
+            var sampling = new ScopeSamplingAndTriggerManager(FakeDrive.At(this.ip), new DriveParameterServiceProxy());
+
+            Assert.Equal(4u, sampling.NoOfChannels);
+            Assert.Equal(4M, sampling.StackFrequencykHz);
+            Assert.Equal(TriggerModeEnum.SCROLLING, sampling.TriggerMode);
+            Assert.Equal(TimeTickEnum.T1, sampling.TimeTick);
+            Assert.Equal(TriggerDirectionEnum.RISING, sampling.TriggerDirection);
         }
 
         /// <summary>

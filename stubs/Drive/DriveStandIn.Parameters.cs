@@ -1,13 +1,9 @@
 /*
- * Drive stand-in, part 1: the drive's parameters over HTTP on port 80 (see DriveStandIn.cs). The
- * parameter list, defaults and menu tree come from Parameters.xml, embedded in this assembly; the
- * values live here and every answer is built from them:
- *   get_params.json?n0=T0&n1=T1&...   one entry per nK in the order of K: T < 10000 the value of
- *                                     tag T, T - 10000 its value with a timestamp, T - 20000 its
- *                                     name info; an unknown tag gives {"validtag":false}
- *   parameters.cgi?V{tag}={value}&... stores the value, then answers the nK part like get_params
- *   menus.json                        the menu tree
- * The reply formats are those the library's parameter classes read (DriveParameterServiceAC10).
+ * Drive stand-in, part 1: the drive's parameters over HTTP on port 80 (see DriveStandIn.cs). It
+ * answers get_params.json, parameters.cgi and menus.json in the formats written at the top of the
+ * library's DriveParameterServiceAC10, ParameterValueInfoCollection, ParameterNameInfoCollection
+ * and Menu. The parameter list, defaults and menu tree come from Parameters.xml, embedded in this
+ * assembly; the values live here and every answer is built from them.
  */
 using System;
 using System.Collections.Generic;
@@ -46,7 +42,7 @@ namespace DriveStandIn
             {
                 long tag = (long)parameter.Attribute("pno");
                 this.parameters[tag] = parameter;
-                this.values[tag] = Normalize(parameter, (string)parameter.Attribute("default")) ?? (string)parameter.Attribute("default");
+                this.values[tag] = Normalize(parameter, (string)parameter.Attribute("default"));
             }
             this.httpHandlers.Add(this.AnswerParameters);
         }
