@@ -66,6 +66,7 @@ namespace Seldelio.DctEthernetComms.DCT
 
         public void UpdateDriveSettings(ISimpleDriveInfo3 updatedSimpleDriveInfo, System.Net.IPAddress originalIpAddress, bool saveToFlash)
         {
+            SeldelioUdpClientManager.Instance.UpdateDriveSettings(updatedSimpleDriveInfo, originalIpAddress, saveToFlash);
         }
 
 
