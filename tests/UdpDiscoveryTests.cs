@@ -50,6 +50,16 @@ namespace Seldelio.DctEthernetComms.Tests
             Assert.Equal(drive.Address, reply.IpAddress);
             Assert.True(reply.DhcpEnabledAutoFlag && reply.TamperProofSet && reply.HttpServerEnabled);
             Assert.False(reply.BootMode || reply.AutoIPEnabledAutoFlag || reply.DriveRunning);
+
+            // DriveBrowser disposes the shared manager when its dialog closes; the next search
+            // opens the clients again.
+            this.manager.Dispose();
+            lock (this.received)
+            {
+                this.received.Clear();
+            }
+            this.manager.FindDriveByIpAddress(drive.Address);
+            Assert.Equal("Pump 41", this.WaitFor(drive, 'R').Item2.ShortName);
         }
 
         [Fact]
