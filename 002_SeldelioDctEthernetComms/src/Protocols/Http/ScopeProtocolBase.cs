@@ -14,7 +14,8 @@
  *                  HalfBufferFull=0.
  *   other modes    the drive fills the buffer once, then sets DataPointsCaptured to the number of
  *                  records, ScopeOffsetHex to the offset of the first one, Hold=1 (the buffer is
- *                  held) and ScopeStatus=2 (complete). The host reads the records and stops.
+ *                  held until the host writes Hold=0 or Enable=0) and ScopeStatus=2 (complete).
+ *                  The host reads the records and stops.
  *   Stop (host)    Enable=0; the drive sets ScopeStatus=0.
  */
 using System;
@@ -116,9 +117,15 @@ namespace Seldelio.DctEthernetComms.Protocols.Http
 
         protected abstract void Transport_OnMessage(object sender, TransportMessage e);
 
+        /// <summary>
+        /// A buffer that arrives after Stop is dropped.
+        /// </summary>
         protected void RaiseMessage(IScopeBufferMessage message)
         {
-            this.OnMessage?.Invoke(this, message);
+            if (this.ScopeCapturing)
+            {
+                this.OnMessage?.Invoke(this, message);
+            }
         }
 
         protected string GetParameter(ParameterTagsEnum tag)
