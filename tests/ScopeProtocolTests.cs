@@ -150,6 +150,7 @@ namespace Seldelio.DctEthernetComms.Tests
 
             Assert.True(stopped.IsSet);
             Assert.False(protocol.ScopeCapturing);
+            Assert.Equal("0", this.proxy.GetParameterValueInfo(drive, this.tags[ParameterTagsEnum.Enable]).Value);
             int delivered = messages.Count;
             Assert.True(delivered >= 3);
             Thread.Sleep(150);
@@ -158,6 +159,25 @@ namespace Seldelio.DctEthernetComms.Tests
             Assert.Equal(delivered * 50, records.Length);
             Assert.All(records, r => Assert.Equal(12.5f, r[1]));
             Assert.True(records.Zip(records.Skip(1), (a, b) => b[0] > a[0]).All(later => later));
+        }
+
+        [Fact]
+        public void WebSocketCaptureStopsWhenTheDriveGoesAway()
+        {
+            var standIn = new global::DriveStandIn.DriveStandIn(IPAddress.Parse("127.0.0.72"));
+            standIn.Start();
+            var drive = this.Drive(InverterType.AC30, IPAddress.Parse("127.0.0.72"));
+            this.SetUpScope(drive, sampleNumber: 100);
+            var protocol = CreateProtocol(InverterType.AC30, this.proxy);
+            var stopped = new ManualResetEventSlim();
+            protocol.ScopeCaptureStopped += (sender, e) => stopped.Set();
+            protocol.Start(drive, TriggerModeEnum.SCROLLING, 2);
+            Assert.True(protocol.ScopeCapturing);
+
+            standIn.Dispose();
+
+            Assert.True(stopped.Wait(3000));
+            Assert.False(protocol.ScopeCapturing);
         }
 
         /// <summary>
@@ -198,13 +218,13 @@ namespace Seldelio.DctEthernetComms.Tests
         /// <summary>
         /// The drive as discovery finds it, from a reply made of bytes.
         /// </summary>
-        private ISimpleDriveInfo5 Drive(InverterType driveType)
+        private ISimpleDriveInfo5 Drive(InverterType driveType, IPAddress address = null)
         {
             byte[] reply = new byte[ResponseMessage.Length];
             Encoding.ASCII.GetBytes(ResponseMessage.Signature).CopyTo(reply, 0);
             reply[4] = (byte)'R';
             reply[7] = (byte)driveType;
-            this.ip.GetAddressBytes().CopyTo(reply, 14);
+            (address ?? this.ip).GetAddressBytes().CopyTo(reply, 14);
             return new SimpleDriveInfo(new ResponseMessage(reply), IPAddress.Loopback, IPAddress.Parse("255.0.0.0"), "lo");
         }
     }
