@@ -21,8 +21,8 @@ namespace Seldelio.DctEthernetComms.Protocols.Http
     /// </summary>
     public class ScopeProtocolHttp : ScopeProtocolBase
     {
-        private const int PollIntervalMs = 20;
-        private const int ReplyTimeoutMs = 5000;
+        private const int POLL_INTERVAL_MS = 20;
+        private const int REPLY_TIMEOUT_MS = 5000;
         private const string READ_BUFFER = "/scope_buffer.bin?addr={0:X}&len={1:X}";
 
         private readonly AutoResetEvent replyReceived = new AutoResetEvent(false);
@@ -60,7 +60,7 @@ namespace Seldelio.DctEthernetComms.Protocols.Http
             {
                 while (this.ScopeCapturing)
                 {
-                    Thread.Sleep(PollIntervalMs);
+                    Thread.Sleep(POLL_INTERVAL_MS);
                     if (this.triggerMode == TriggerModeEnum.SCROLLING)
                     {
                         if (this.GetParameter(ParameterTagsEnum.HalfBufferFull) == "1")
@@ -88,7 +88,7 @@ namespace Seldelio.DctEthernetComms.Protocols.Http
             uint address = Convert.ToUInt32(this.GetParameter(ParameterTagsEnum.ScopeStartAddrHex), 16)
                 + Convert.ToUInt32(this.GetParameter(ParameterTagsEnum.ScopeOffsetHex), 16);
             this.transport.SendAsyncMessage(new HttpMessage(string.Format(READ_BUFFER, address, length)));
-            if (!this.replyReceived.WaitOne(ReplyTimeoutMs) || this.reply == null)
+            if (!this.replyReceived.WaitOne(REPLY_TIMEOUT_MS) || this.reply == null)
             {
                 throw new WebException("No scope buffer from " + this.Url);
             }

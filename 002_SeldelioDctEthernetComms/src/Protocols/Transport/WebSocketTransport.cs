@@ -14,7 +14,7 @@ namespace Seldelio.DctEthernetComms.Protocols.Transport
     /// </summary>
     public class WebSocketTransport : ITransport
     {
-        private const int CloseTimeoutMs = 1000;
+        private const int CLOSE_TIMEOUT_MS = 1000;
 
         private ClientWebSocket webSocket;
 
@@ -48,7 +48,7 @@ namespace Seldelio.DctEthernetComms.Protocols.Transport
             {
                 try
                 {
-                    socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).Wait(CloseTimeoutMs);
+                    socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).Wait(CLOSE_TIMEOUT_MS);
                 }
                 catch (Exception)
                 {
