@@ -54,8 +54,8 @@ namespace Seldelio.DctEthernetComms.Tests
         {
             var uploadProgress = new List<UploadProgressEventArgs>();
             var downloadProgress = new List<DownloadProgressEventArgs>();
-            this.transfer.UploadProgress += (s, e) => uploadProgress.Add(e);
-            this.transfer.DownloadProgress += (s, e) => downloadProgress.Add(e);
+            this.transfer.UploadProgress += (s, e) => { lock (uploadProgress) uploadProgress.Add(e); };
+            this.transfer.DownloadProgress += (s, e) => { lock (downloadProgress) downloadProgress.Add(e); };
 
             Assert.True(this.Upload(() => this.transfer.WriteToDrive(this.ip, "Local", this.binary, "/all.bin")).Success);
             Assert.True(this.Download(() => this.transfer.GetFromDrive(this.ip, "local", "/", Path.GetTempPath(), "all.bin", "all8080.bin")).Success);
