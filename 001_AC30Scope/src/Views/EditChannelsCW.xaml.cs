@@ -47,6 +47,16 @@ namespace AC30Scope.Views
             this.DialogResult = false;
         }
 
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            OkKeyPressed();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            CancelKeyPressed();
+        }
+
         private void treeview_SelectedItemChanged_1(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             TreeView tvi = sender as TreeView;
