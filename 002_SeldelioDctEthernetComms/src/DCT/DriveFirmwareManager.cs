@@ -83,6 +83,7 @@ namespace Seldelio.DctEthernetComms.DCT
               
                 Directory.CreateDirectory(subFolder);
                 FileInfo fi = new FileInfo(firmwareFilePath);
+                newFw.Path = subFolder + fi.Name;
                 if (!File.Exists(subFolder + fi.Name))
                 {
                     File.Copy(fi.FullName, subFolder + fi.Name);
