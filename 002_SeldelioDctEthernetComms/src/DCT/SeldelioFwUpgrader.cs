@@ -340,6 +340,9 @@ namespace Seldelio.DctEthernetComms.DCT
             try
             {
                     tcpClient.EndConnect(result);
+                    // A connect that completes at once can call back before BeginConnect has
+                    // returned the handle into asynResult; wait a moment for it.
+                    System.Threading.SpinWait.SpinUntil(() => result == asynResult, 1000);
                     // Only the latest BeginConnect may start the listener and the first send.
                     // Otherwise each completed attempt would start another reading task on the
                     // same stream.
@@ -348,11 +351,12 @@ namespace Seldelio.DctEthernetComms.DCT
                         if (tcpClient.Connected)
                         {
                             tcpStream = tcpClient.GetStream();
-                            StartListeningThread();
                             // Sends whatever the last reported DriveState calls for. If the drive
                             // has not reported ReadyToReceive yet, nothing is sent until its first
-                            // state byte arrives.
+                            // state byte arrives. This comes before the listener starts, so that
+                            // the listener's answer to that byte is not sent a second time here.
                             SendNextDriveMessage();
+                            StartListeningThread();
                         }
                         else
                         {

@@ -240,13 +240,18 @@ namespace Seldelio.DctEthernetComms.DCT
             {
 
                 tcpClient.EndConnect(result);
+                // A connect that completes at once can call back before BeginConnect has returned
+                // the handle into asynResult; wait a moment for it.
+                SpinWait.SpinUntil(() => result == asynResult, 1000);
                 if (result == asynResult) // to ensure than multiple chained calls to this routine don't start up multiple background threads.
                 {
                     if (tcpClient.Connected)
                     {
                         tcpStream = tcpClient.GetStream();
-                        StartListeningThread();
+                        // Before the listener starts, so that its answer to the drive's first
+                        // state byte is not sent a second time here.
                         SendNextDriveMessage();
+                        StartListeningThread();
                     }
                     else
                     {
