@@ -55,6 +55,10 @@ namespace DriveStandIn
             }
         }
 
+        /// <summary>
+        /// ReadBytes (DriveStandIn.Scope.cs) throws IOException when the host closes the
+        /// connection first; the upgrade then ends unfinished.
+        /// </summary>
         private void TakeFirmware(TcpClient client)
         {
             using (client)
@@ -63,51 +67,31 @@ namespace DriveStandIn
                 {
                     return;
                 }
-                NetworkStream stream = client.GetStream();
-                stream.WriteByte(1);
-
-                byte[] request = ReadBytes(stream, 128);
-                if (request == null || Encoding.ASCII.GetString(request, 0, 13) != "Flash Upgrade")
+                try
                 {
-                    return;
-                }
-                int length = int.Parse(Encoding.ASCII.GetString(request, 64, 64).TrimEnd('\0'));
-                stream.WriteByte(3);
+                    NetworkStream stream = client.GetStream();
+                    stream.WriteByte(1);
 
-                if (ReadBytes(stream, FirmwareHeaderLength) == null)
-                {
-                    return;
-                }
-                stream.WriteByte(4);
+                    byte[] request = ReadBytes(stream, 128);
+                    if (Encoding.ASCII.GetString(request, 0, 13) != "Flash Upgrade")
+                    {
+                        return;
+                    }
+                    int length = int.Parse(Encoding.ASCII.GetString(request, 64, 64).TrimEnd('\0'));
+                    stream.WriteByte(3);
 
-                byte[] image = ReadBytes(stream, length);
-                if (image == null)
-                {
-                    return;
+                    ReadBytes(stream, FirmwareHeaderLength);
+                    stream.WriteByte(4);
+
+                    byte[] image = ReadBytes(stream, length);
+                    this.FirmwareVersion = Encoding.ASCII.GetString(image, 4, 12).TrimEnd('\0');
+                    this.BootMode = false;
+                    stream.WriteByte(5);
                 }
-                this.FirmwareVersion = Encoding.ASCII.GetString(image, 4, 12).TrimEnd('\0');
-                this.BootMode = false;
-                stream.WriteByte(5);
+                catch (IOException)
+                {
+                }
             }
-        }
-
-        /// <summary>
-        /// Reads exactly count bytes; null when the connection closes first.
-        /// </summary>
-        private static byte[] ReadBytes(Stream stream, int count)
-        {
-            byte[] bytes = new byte[count];
-            int read = 0;
-            while (read < count)
-            {
-                int n = stream.Read(bytes, read, count - read);
-                if (n == 0)
-                {
-                    return null;
-                }
-                read += n;
-            }
-            return bytes;
         }
     }
 }
