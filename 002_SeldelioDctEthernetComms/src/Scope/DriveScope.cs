@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -41,6 +42,11 @@ namespace Seldelio.DctEthernetComms.Scope
         }
         //Scope channels is the same as ChannelCollection, but available on other drives
         public List<IScopeChannel> CurrentScopeChannels { get; } = new List<IScopeChannel>();
+
+        /// <summary>
+        /// The channels of CurrentScopeChannels, in a new collection on each read.
+        /// </summary>
+        public ObservableCollection<IScopeChannel> ChannelCollection => new ObservableCollection<IScopeChannel>(CurrentScopeChannels);
 
         public event EventHandler DataCaptured;
 
@@ -273,10 +279,13 @@ namespace Seldelio.DctEthernetComms.Scope
         public IEnumerable<IEnumerable<IChartDataObject>> ReadScopeDataFromFile(out string scopeDataFileName)
         {
             IEnumerable<IEnumerable<IChartDataObject>> res = null;
-            // The channel setup stored with the data is applied before returning, so the data
-            // lines up with matching channels.
+            // When a file was read, the channel setup stored with the data is applied before
+            // returning, so the data lines up with matching channels; otherwise the channels stay.
             var x = SaveScopeDataManager.ReadScopeDataFromFile(out res, out scopeDataFileName);
-            UpdateChannelSetup(x.ToList());
+            if (!string.IsNullOrEmpty(scopeDataFileName))
+            {
+                UpdateChannelSetup(x.ToList());
+            }
             return res;
         }
 

@@ -105,10 +105,14 @@ namespace Seldelio.DctEthernetComms.Scope
 
         public IEnumerable<IEnumerable<IChartDataObject>> ReadScopeDataFromFile(out string scopeDataFileName)
         {
-            // The loaded data is kept in a field as well as returned.
+            // The loaded data is kept in a field as well as returned; the channels change only when
+            // a file was read.
             var tmp = SaveScopeDataManager.ReadScopeDataFromFile(out scopeDataAllChannels, out scopeDataFileName);
 
-            UpdateChannelSetup(tmp.ToList());
+            if (!string.IsNullOrEmpty(scopeDataFileName))
+            {
+                UpdateChannelSetup(tmp.ToList());
+            }
             return scopeDataAllChannels;
         }
 
