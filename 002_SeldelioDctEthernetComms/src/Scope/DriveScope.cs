@@ -10,6 +10,7 @@ using System.Xml;
 using Seldelio.DctEthernetComms.Common;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.Properties;
+using Seldelio.DctEthernetComms.Protocols.Common;
 
 namespace Seldelio.DctEthernetComms.Scope
 {
@@ -273,6 +274,22 @@ namespace Seldelio.DctEthernetComms.Scope
             }
 
             DataCaptured?.Invoke(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Reads the drive's whole scope buffer, ScopeMaxLengthHex bytes from ScopeStartAddrHex, on
+        /// the HTTP path that ScopeProtocolHttp reads its buffers from, and keeps the bytes in
+        /// ScopeBytes as well.
+        /// </summary>
+        public byte[] DownloadTraceBinary(IPAddress ipaddress)
+        {
+            string address = parameterSvc.GetParameterValueInfo(drive, tags[ParameterTagsEnum.ScopeStartAddrHex]).Value;
+            string length = parameterSvc.GetParameterValueInfo(drive, tags[ParameterTagsEnum.ScopeMaxLengthHex]).Value;
+            using (WebClient webClient = HttpFactory.CreateWebClient())
+            {
+                ScopeBytes = webClient.DownloadData("http://" + ipaddress + "/scope_buffer.bin?addr=" + address + "&len=" + length);
+            }
+            return ScopeBytes;
         }
 
         //read the data from a previously saved file
