@@ -1,7 +1,11 @@
+using System.Net;
+using System.Text;
+using Seldelio.DctEthernetComms.Common;
 using Seldelio.DctEthernetComms.DCT;
 using Seldelio.DctEthernetComms.FileTransfer;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.ParameterService;
+using Seldelio.DctEthernetComms.Protocols.Messages;
 using Seldelio.DctEthernetComms.Scope;
 
 namespace Seldelio.DctEthernetComms.Factory
@@ -91,6 +95,29 @@ namespace Seldelio.DctEthernetComms.Factory
         }
 
         /// <summary>
+        /// Scope 0 of the drive last chosen, Global.TheDriveInfo.
+        /// </summary>
+        public IDriveScope CreateDriveScope()
+        {
+            return CreateDriveScope(0, Global.TheDriveInfo);
+        }
+
+        /// <summary>
+        /// Only the name and address are known, so the drive is described by a reply that carries
+        /// no more than them and gives the drive type as UNKNOWN, which gets the HTTP transport.
+        /// </summary>
+        public IDriveScope CreateDriveScope(uint scopeId, string parentDriveName, IPAddress parentDriveIpAddress)
+        {
+            byte[] reply = new byte[ResponseMessage.Length];
+            Encoding.ASCII.GetBytes(ResponseMessage.Signature).CopyTo(reply, 0);
+            reply[7] = (byte)InverterType.UNKNOWN;
+            ISimpleDriveInfo5 drive = new SimpleDriveInfo(new ResponseMessage(reply), IPAddress.Any, IPAddress.Any, string.Empty);
+            drive.DriveName = parentDriveName;
+            drive.IpAddress = parentDriveIpAddress;
+            return CreateDriveScope(scopeId, drive);
+        }
+
+        /// <summary>
         /// AC30 and T21X drives get a WebSocket transport; every other drive type gets HTTP, so a
         /// new drive type that needs WebSocket has to be added to this switch.
         /// </summary>
@@ -119,11 +146,11 @@ namespace Seldelio.DctEthernetComms.Factory
 
             var driveScope = new DriveScope(
                 scopeId: scopeId,
-                driveSettings: drive,
-                drivePsvcProxy: driveParameterServiceProxy,
-                samplingAndTriggerManager: samplingManager,
-                channelManager: channelManager,
-                protocol: protocol
+                drive: drive,
+                parameterSvc: driveParameterServiceProxy,
+                scopeSamplingManager: samplingManager,
+                scopeChannelManager: channelManager,
+                scopeProtocol: protocol
             );
             return driveScope;
         }
