@@ -371,20 +371,20 @@ namespace DriveStandIn
         /// </summary>
         private static byte[] ReadFrame(Stream stream, out int opcode)
         {
-            byte[] head = ReadBytes(stream, 2);
+            byte[] head = ReadFrameBytes(stream, 2);
             opcode = head[0] & 0x0F;
             long length = head[1] & 0x7F;
             if (length == 126)
             {
-                byte[] b = ReadBytes(stream, 2);
+                byte[] b = ReadFrameBytes(stream, 2);
                 length = (b[0] << 8) | b[1];
             }
             else if (length == 127)
             {
-                length = ReadBytes(stream, 8).Aggregate(0L, (n, b) => (n << 8) | b);
+                length = ReadFrameBytes(stream, 8).Aggregate(0L, (n, b) => (n << 8) | b);
             }
-            byte[] mask = (head[1] & 0x80) != 0 ? ReadBytes(stream, 4) : new byte[4];
-            byte[] payload = ReadBytes(stream, (int)length);
+            byte[] mask = (head[1] & 0x80) != 0 ? ReadFrameBytes(stream, 4) : new byte[4];
+            byte[] payload = ReadFrameBytes(stream, (int)length);
             for (int i = 0; i < payload.Length; i++)
             {
                 payload[i] ^= mask[i % 4];
@@ -392,7 +392,7 @@ namespace DriveStandIn
             return payload;
         }
 
-        private static byte[] ReadBytes(Stream stream, int count)
+        private static byte[] ReadFrameBytes(Stream stream, int count)
         {
             byte[] bytes = new byte[count];
             for (int read = 0; read < count;)
