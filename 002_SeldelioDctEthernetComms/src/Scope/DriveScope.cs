@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,6 +10,7 @@ using System.Xml;
 using Seldelio.DctEthernetComms.Common;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.Properties;
+using Seldelio.DctEthernetComms.Protocols.Common;
 
 namespace Seldelio.DctEthernetComms.Scope
 {
@@ -41,6 +43,11 @@ namespace Seldelio.DctEthernetComms.Scope
         }
         //Scope channels is the same as ChannelCollection, but available on other drives
         public List<IScopeChannel> CurrentScopeChannels { get; } = new List<IScopeChannel>();
+
+        /// <summary>
+        /// The channels of CurrentScopeChannels, in a new collection on each read.
+        /// </summary>
+        public ObservableCollection<IScopeChannel> ChannelCollection => new ObservableCollection<IScopeChannel>(CurrentScopeChannels);
 
         public event EventHandler DataCaptured;
 
@@ -269,14 +276,33 @@ namespace Seldelio.DctEthernetComms.Scope
             DataCaptured?.Invoke(this, new EventArgs());
         }
 
+        /// <summary>
+        /// Reads the drive's whole scope buffer, ScopeMaxLengthHex bytes from ScopeStartAddrHex, on
+        /// the HTTP path that ScopeProtocolHttp reads its buffers from, and keeps the bytes in
+        /// ScopeBytes as well.
+        /// </summary>
+        public byte[] DownloadTraceBinary(IPAddress ipaddress)
+        {
+            string address = parameterSvc.GetParameterValueInfo(drive, tags[ParameterTagsEnum.ScopeStartAddrHex]).Value;
+            string length = parameterSvc.GetParameterValueInfo(drive, tags[ParameterTagsEnum.ScopeMaxLengthHex]).Value;
+            using (WebClient webClient = HttpFactory.CreateWebClient())
+            {
+                ScopeBytes = webClient.DownloadData("http://" + ipaddress + "/scope_buffer.bin?addr=" + address + "&len=" + length);
+            }
+            return ScopeBytes;
+        }
+
         //read the data from a previously saved file
         public IEnumerable<IEnumerable<IChartDataObject>> ReadScopeDataFromFile(out string scopeDataFileName)
         {
             IEnumerable<IEnumerable<IChartDataObject>> res = null;
-            // The channel setup stored with the data is applied before returning, so the data
-            // lines up with matching channels.
+            // When a file was read, the channel setup stored with the data is applied before
+            // returning, so the data lines up with matching channels; otherwise the channels stay.
             var x = SaveScopeDataManager.ReadScopeDataFromFile(out res, out scopeDataFileName);
-            UpdateChannelSetup(x.ToList());
+            if (!string.IsNullOrEmpty(scopeDataFileName))
+            {
+                UpdateChannelSetup(x.ToList());
+            }
             return res;
         }
 
