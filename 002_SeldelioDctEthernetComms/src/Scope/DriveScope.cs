@@ -296,13 +296,10 @@ namespace Seldelio.DctEthernetComms.Scope
         public IEnumerable<IEnumerable<IChartDataObject>> ReadScopeDataFromFile(out string scopeDataFileName)
         {
             IEnumerable<IEnumerable<IChartDataObject>> res = null;
-            // When a file was read, the channel setup stored with the data is applied before
-            // returning, so the data lines up with matching channels; otherwise the channels stay.
+            // The channel setup stored with the data is applied before returning, so the data
+            // lines up with matching channels.
             var x = SaveScopeDataManager.ReadScopeDataFromFile(out res, out scopeDataFileName);
-            if (!string.IsNullOrEmpty(scopeDataFileName))
-            {
-                UpdateChannelSetup(x.ToList());
-            }
+            UpdateChannelSetup(x.ToList());
             return res;
         }
 

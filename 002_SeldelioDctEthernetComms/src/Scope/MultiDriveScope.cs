@@ -105,14 +105,10 @@ namespace Seldelio.DctEthernetComms.Scope
 
         public IEnumerable<IEnumerable<IChartDataObject>> ReadScopeDataFromFile(out string scopeDataFileName)
         {
-            // The loaded data is kept in a field as well as returned; the channels change only when
-            // a file was read.
+            // The loaded data is kept in a field as well as returned.
             var tmp = SaveScopeDataManager.ReadScopeDataFromFile(out scopeDataAllChannels, out scopeDataFileName);
 
-            if (!string.IsNullOrEmpty(scopeDataFileName))
-            {
-                UpdateChannelSetup(tmp.ToList());
-            }
+            UpdateChannelSetup(tmp.ToList());
             return scopeDataAllChannels;
         }
 
