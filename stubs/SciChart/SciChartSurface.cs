@@ -1,4 +1,5 @@
 // Stand-in for SciChart's chart surface: it holds what a chart XAML binds and draws nothing.
+using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model;
 using SciChart.Charting.ViewportManagers;
 using SciChart.Charting.Visuals.Axes;
@@ -26,6 +27,7 @@ namespace SciChart.Charting.Visuals
         public static readonly DependencyProperty XAxesProperty = DependencyProperty.Register("XAxes", typeof(AxisCollection), typeof(SciChartSurface));
         public static readonly DependencyProperty YAxesProperty = DependencyProperty.Register("YAxes", typeof(AxisCollection), typeof(SciChartSurface));
         public static readonly DependencyProperty ViewportManagerProperty = DependencyProperty.Register("ViewportManager", typeof(IViewportManager), typeof(SciChartSurface));
+        public static readonly DependencyProperty ChartModifierProperty = DependencyProperty.Register("ChartModifier", typeof(ChartModifierBase), typeof(SciChartSurface));
 
         /// <summary>
         /// Says that this is the unlicensed stand-in.
@@ -86,6 +88,15 @@ namespace SciChart.Charting.Visuals
         {
             get { return (IViewportManager)GetValue(ViewportManagerProperty); }
             set { SetValue(ViewportManagerProperty, value); }
+        }
+
+        /// <summary>
+        /// The mouse modifier, e.g. a ModifierGroup.
+        /// </summary>
+        public ChartModifierBase ChartModifier
+        {
+            get { return (ChartModifierBase)GetValue(ChartModifierProperty); }
+            set { SetValue(ChartModifierProperty, value); }
         }
 
         /// <summary>
