@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Seldelio.DctEthernetComms.FileTransfer;
+using Seldelio.DctEthernetComms.Factory;
 using Seldelio.DctEthernetComms.Interfaces;
 using Xunit;
 
@@ -37,8 +37,9 @@ namespace Seldelio.DctEthernetComms.Tests
     public class FileTransferTests : IClassFixture<FileDriveFixture>
     {
         private readonly IPAddress ip;
-        private readonly IFileTransfer2 transfer = new HttpFileTransfer();
-        private readonly IFileBrowser browser = new HttpFileBrowser();
+        private readonly ProjectArchiveSvcFactory factory = new ProjectArchiveSvcFactory();
+        private readonly IFileTransfer2 transfer;
+        private readonly IFileBrowser browser;
         /// <summary>
         /// All 256 byte values, several times over so the transfers report progress.
         /// </summary>
@@ -47,6 +48,8 @@ namespace Seldelio.DctEthernetComms.Tests
         public FileTransferTests(FileDriveFixture fixture)
         {
             this.ip = fixture.Address;
+            this.transfer = (IFileTransfer2)this.factory.CreateFileTransfer();
+            this.browser = this.factory.CreateFileBrowser();
         }
 
         [Fact]

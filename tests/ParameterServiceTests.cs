@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Xml;
+using Seldelio.DctEthernetComms.Factory;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.ParameterService;
 using Seldelio.DctEthernetComms.Scope;
@@ -35,11 +34,13 @@ namespace Seldelio.DctEthernetComms.Tests
     public class ParameterServiceTests : IClassFixture<ParameterDriveFixture>
     {
         private readonly IPAddress ip;
-        private readonly DriveParameterServiceAC10 service = new DriveParameterServiceAC10();
+        private readonly ProjectArchiveSvcFactory factory = new ProjectArchiveSvcFactory();
+        private readonly IDriveParameterService4 service;
 
         public ParameterServiceTests(ParameterDriveFixture fixture)
         {
             this.ip = fixture.Address;
+            this.service = (IDriveParameterService4)this.factory.CreateDriveParameterService();
         }
 
         [Fact]
@@ -106,8 +107,8 @@ namespace Seldelio.DctEthernetComms.Tests
         [Fact]
         public void WebServerEnabledFollowsWebAccess()
         {
-            var proxy = new DriveParameterServiceProxy();
-            ISimpleDriveInfo5 drive = FakeDrive.At(this.ip);
+            var proxy = this.factory.CreateDriveParameterServiceProxy();
+            ISimpleDriveInfo5 drive = TestDrive.At(this.ip, InverterType.AC30);
 
             proxy.SetParameterValue(drive, 3042, "2");
             Assert.True(proxy.IsWebServerEnabled(drive));
@@ -118,38 +119,13 @@ namespace Seldelio.DctEthernetComms.Tests
         [Fact]
         public void ScopeSettingsReadThroughTheProxyTags()
         {
-            var sampling = new ScopeSamplingAndTriggerManager(FakeDrive.At(this.ip), new DriveParameterServiceProxy());
+            var sampling = this.factory.CreateScopeSamplingManager(TestDrive.At(this.ip, InverterType.AC30));
 
             Assert.Equal(4u, sampling.NoOfChannels);
             Assert.Equal(4M, sampling.StackFrequencykHz);
             Assert.Equal(TriggerModeEnum.SCROLLING, sampling.TriggerMode);
             Assert.Equal(TimeTickEnum.T1, sampling.TimeTick);
             Assert.Equal(TriggerDirectionEnum.RISING, sampling.TriggerDirection);
-        }
-
-        /// <summary>
-        /// A drive as discovery would give it: only its address and type are read.
-        /// </summary>
-        private class FakeDrive : RealProxy
-        {
-            private readonly IPAddress ip;
-
-            private FakeDrive(IPAddress ip) : base(typeof(ISimpleDriveInfo5))
-            {
-                this.ip = ip;
-            }
-
-            public static ISimpleDriveInfo5 At(IPAddress ip)
-            {
-                return (ISimpleDriveInfo5)new FakeDrive(ip).GetTransparentProxy();
-            }
-
-            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                object result = call.MethodName == "get_IpAddress" ? this.ip : (object)InverterType.AC30;
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
         }
     }
 }

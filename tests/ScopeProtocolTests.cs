@@ -7,6 +7,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using Seldelio.DctEthernetComms.DCT;
+using Seldelio.DctEthernetComms.Factory;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.ParameterService;
 using Seldelio.DctEthernetComms.Protocols.Http;
@@ -43,19 +44,21 @@ namespace Seldelio.DctEthernetComms.Tests
         private const long SpeedFeedback = 392;
 
         private readonly IPAddress ip;
-        private readonly IDriveParameterServiceProxy proxy = new DriveParameterServiceProxy();
+        private readonly ProjectArchiveSvcFactory factory = new ProjectArchiveSvcFactory();
+        private readonly IDriveParameterServiceProxy proxy;
         private readonly Dictionary<ParameterTagsEnum, long> tags;
 
         public ScopeProtocolTests(ScopeDriveFixture fixture)
         {
             this.ip = fixture.Address;
+            this.proxy = this.factory.CreateDriveParameterServiceProxy();
             this.tags = this.proxy.GetScopeParameterTags(InverterType.AC30);
         }
 
         [Fact]
         public void SamplingAndTriggerSettingsAreWrittenToTheDriveAndReadBack()
         {
-            var manager = new ScopeSamplingAndTriggerManager(this.Drive(InverterType.AC30), this.proxy);
+            var manager = (IScopeSamplingAndTriggerManager1)this.factory.CreateScopeSamplingManager(TestDrive.At(this.ip, InverterType.AC30));
 
             manager.NoOfChannels = 3;
             manager.SampleNumber = 200;
@@ -78,8 +81,8 @@ namespace Seldelio.DctEthernetComms.Tests
         [Fact]
         public void SampleRatesFollowTheTimeTickAndTheStackFrequency()
         {
-            var drive = this.Drive(InverterType.AC30);
-            var manager = new ScopeSamplingAndTriggerManager(drive, this.proxy);
+            var drive = TestDrive.At(this.ip, InverterType.AC30);
+            var manager = (IScopeSamplingAndTriggerManager1)this.factory.CreateScopeSamplingManager(drive);
             this.proxy.SetParameterValue(drive, this.tags[ParameterTagsEnum.StackFrequency], "4");
 
             manager.TimeTick = TimeTickEnum.WAV;
@@ -104,7 +107,7 @@ namespace Seldelio.DctEthernetComms.Tests
         [InlineData(InverterType.DCT)]
         public void OneCaptureDeliversTheParameterValuesThenStops(InverterType driveType)
         {
-            var drive = this.Drive(driveType);
+            var drive = TestDrive.At(this.ip, driveType);
             this.SetUpScope(drive, sampleNumber: 50);
             var protocol = CreateProtocol(driveType, this.proxy);
             var messages = new ConcurrentQueue<IScopeBufferMessage>();
@@ -131,7 +134,7 @@ namespace Seldelio.DctEthernetComms.Tests
         [InlineData(InverterType.DCT)]
         public void ScrollingDeliversHalfBuffersUntilStop(InverterType driveType)
         {
-            var drive = this.Drive(driveType);
+            var drive = TestDrive.At(this.ip, driveType);
             this.SetUpScope(drive, sampleNumber: 100);
             var protocol = CreateProtocol(driveType, this.proxy);
             var messages = new ConcurrentQueue<IScopeBufferMessage>();
@@ -166,7 +169,7 @@ namespace Seldelio.DctEthernetComms.Tests
         {
             var standIn = new global::DriveStandIn.DriveStandIn(IPAddress.Parse("127.0.0.72"));
             standIn.Start();
-            var drive = this.Drive(InverterType.AC30, IPAddress.Parse("127.0.0.72"));
+            var drive = TestDrive.At(IPAddress.Parse("127.0.0.72"), InverterType.AC30);
             this.SetUpScope(drive, sampleNumber: 100);
             var protocol = CreateProtocol(InverterType.AC30, this.proxy);
             var stopped = new ManualResetEventSlim();
@@ -205,7 +208,7 @@ namespace Seldelio.DctEthernetComms.Tests
         /// </summary>
         private void SetUpScope(ISimpleDriveInfo5 drive, uint sampleNumber)
         {
-            var manager = new ScopeSamplingAndTriggerManager(drive, this.proxy);
+            var manager = (IScopeSamplingAndTriggerManager1)this.factory.CreateScopeSamplingManager(drive);
             manager.NoOfChannels = 2;
             manager.SampleNumber = sampleNumber;
             manager.TimeTick = TimeTickEnum.T1;
@@ -213,19 +216,6 @@ namespace Seldelio.DctEthernetComms.Tests
             this.proxy.SetParameterValue(drive, RampUpTime, "12.5");
             this.proxy.SetParameterValue(drive, this.tags[ParameterTagsEnum.ChannelAddress] + 2, RampUpTime.ToString("X"));
             this.proxy.SetParameterValue(drive, this.tags[ParameterTagsEnum.ChannelAddress] + 3, SpeedFeedback.ToString("X"));
-        }
-
-        /// <summary>
-        /// The drive as discovery finds it, from a reply made of bytes.
-        /// </summary>
-        private ISimpleDriveInfo5 Drive(InverterType driveType, IPAddress address = null)
-        {
-            byte[] reply = new byte[ResponseMessage.Length];
-            Encoding.ASCII.GetBytes(ResponseMessage.Signature).CopyTo(reply, 0);
-            reply[4] = (byte)'R';
-            reply[7] = (byte)driveType;
-            (address ?? this.ip).GetAddressBytes().CopyTo(reply, 14);
-            return new SimpleDriveInfo(new ResponseMessage(reply), IPAddress.Loopback, IPAddress.Parse("255.0.0.0"), "lo");
         }
     }
 }
