@@ -6,8 +6,8 @@
  */
 using System;
 using System.Net;
+using Seldelio.DctEthernetComms.Factory;
 using Seldelio.DctEthernetComms.Interfaces;
-using Seldelio.DctEthernetComms.ParameterService;
 
 namespace ReadParameter
 {
@@ -23,7 +23,7 @@ namespace ReadParameter
                 return 2;
             }
 
-            IDriveParameterService4 parameterService = new DriveParameterServiceAC10();
+            IDriveParameterService4 parameterService = (IDriveParameterService4)new ProjectArchiveSvcFactory().CreateDriveParameterService();
             if (args.Length > 2)
             {
                 parameterService.SetParameterValue(address, tag, args[2]);
