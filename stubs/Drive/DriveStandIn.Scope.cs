@@ -258,7 +258,8 @@ namespace DriveStandIn
         }
 
         /// <summary>
-        /// Answers the opening handshake, then reads the host's messages until it closes.
+        /// Answers the opening handshake, then reads the host's messages until it closes or the drive
+        /// stops.
         /// </summary>
         private void ServeScopeSocket(object state)
         {
@@ -282,7 +283,7 @@ namespace DriveStandIn
                     byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
                     stream.Write(answer, 0, answer.Length);
 
-                    while (true)
+                    while (this.running)
                     {
                         int opcode;
                         byte[] payload = ReadFrame(stream, out opcode);
