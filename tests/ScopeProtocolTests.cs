@@ -135,7 +135,7 @@ namespace Seldelio.DctEthernetComms.Tests
         public void ScrollingDeliversHalfBuffersUntilStop(InverterType driveType)
         {
             var drive = TestDrive.At(this.ip, driveType);
-            this.SetUpScope(drive, sampleNumber: 100);
+            this.SetUpScope(drive, sampleNumber: 400);
             var protocol = CreateProtocol(driveType, this.proxy);
             var messages = new ConcurrentQueue<IScopeBufferMessage>();
             var stopped = new ManualResetEventSlim();
@@ -159,7 +159,7 @@ namespace Seldelio.DctEthernetComms.Tests
             Thread.Sleep(150);
             Assert.Equal(delivered, messages.Count);
             float[][] records = messages.SelectMany(Records).ToArray();
-            Assert.Equal(delivered * 50, records.Length);
+            Assert.Equal(delivered * 200, records.Length);
             Assert.All(records, r => Assert.Equal(12.5f, r[1]));
             Assert.True(records.Zip(records.Skip(1), (a, b) => b[0] > a[0]).All(later => later));
         }
