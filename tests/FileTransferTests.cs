@@ -64,8 +64,10 @@ namespace Seldelio.DctEthernetComms.Tests
             Assert.True(this.Download(() => this.transfer.GetFromDrive(this.ip, "local", "/", Path.GetTempPath(), "all.bin", "all8080.bin")).Success);
             Assert.Equal(this.binary, TakeDownloaded("all8080.bin"));
 
-            Assert.Contains(uploadProgress, e => e.BytesSent > this.binary.Length);
-            Assert.Contains(downloadProgress, e => e.BytesReceived == this.binary.Length && e.TotalBytesToReceive == this.binary.Length);
+            // WebClient raises its progress events asynchronously and the completion handler
+            // detaches them, so the last ones may come too late to be seen.
+            lock (uploadProgress) Assert.Contains(uploadProgress, e => e.BytesSent > 0);
+            lock (downloadProgress) Assert.Contains(downloadProgress, e => e.BytesReceived > 0 && e.TotalBytesToReceive == this.binary.Length);
         }
 
         [Fact]
