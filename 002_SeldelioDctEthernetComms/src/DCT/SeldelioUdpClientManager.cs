@@ -52,10 +52,12 @@ namespace Seldelio.DctEthernetComms.DCT
                 if (IPAddress.TryParse(this.SubnetToScan, out subnet))
                 {
                     byte[] host = subnet.GetAddressBytes();
+                    List<SeldelioUdpClient> openClients = this.OpenClients();
                     for (int i = 1; i < 255; i++)
                     {
                         host[3] = (byte)i;
-                        this.FindDriveByIpAddress(new IPAddress(host));
+                        IPAddress ipAddress = new IPAddress(host);
+                        ClientFor(ipAddress, openClients)?.UdpRequest(FindRequest(ipAddress));
                     }
                 }
             }
@@ -70,7 +72,12 @@ namespace Seldelio.DctEthernetComms.DCT
 
         public void FindDriveByIpAddress(IPAddress ipAddress)
         {
-            this.ClientFor(ipAddress)?.UdpRequest(new RequestDeviceDetailsChange(IPAddress.Any, false) { MsgCode = 'F', IpAddress = ipAddress });
+            this.ClientFor(ipAddress)?.UdpRequest(FindRequest(ipAddress));
+        }
+
+        private static RequestDeviceDetailsChange FindRequest(IPAddress ipAddress)
+        {
+            return new RequestDeviceDetailsChange(IPAddress.Any, false) { MsgCode = 'F', IpAddress = ipAddress };
         }
 
         public void WinkDrive(ISimpleDriveInfo drive)
@@ -139,7 +146,12 @@ namespace Seldelio.DctEthernetComms.DCT
         /// </summary>
         private SeldelioUdpClient ClientFor(IPAddress ipAddress)
         {
-            return this.OpenClients().FirstOrDefault(c => Network(c.AdapterIpAddress, c.AdapterSubnetMask) == Network(ipAddress, c.AdapterSubnetMask));
+            return ClientFor(ipAddress, this.OpenClients());
+        }
+
+        private static SeldelioUdpClient ClientFor(IPAddress ipAddress, List<SeldelioUdpClient> openClients)
+        {
+            return openClients.FirstOrDefault(c => Network(c.AdapterIpAddress, c.AdapterSubnetMask) == Network(ipAddress, c.AdapterSubnetMask));
         }
 
         private static uint Network(IPAddress address, IPAddress mask)
