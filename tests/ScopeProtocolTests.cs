@@ -10,6 +10,7 @@ using Seldelio.DctEthernetComms.DCT;
 using Seldelio.DctEthernetComms.Factory;
 using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.ParameterService;
+using Seldelio.DctEthernetComms.Protocols.Common;
 using Seldelio.DctEthernetComms.Protocols.Http;
 using Seldelio.DctEthernetComms.Protocols.Messages;
 using Seldelio.DctEthernetComms.Protocols.Transport;
@@ -109,24 +110,39 @@ namespace Seldelio.DctEthernetComms.Tests
         {
             var drive = TestDrive.At(this.ip, driveType);
             this.SetUpScope(drive, sampleNumber: 50);
-            var protocol = CreateProtocol(driveType, this.proxy);
-            var messages = new ConcurrentQueue<IScopeBufferMessage>();
-            var stopped = new ManualResetEventSlim();
-            protocol.OnMessage += (sender, message) => messages.Enqueue((IScopeBufferMessage)message);
-            protocol.ScopeCaptureStopped += (sender, e) => stopped.Set();
 
-            protocol.Start(drive, TriggerModeEnum.ON_START, 2);
+            float[][] records = this.CaptureOnce(drive);
 
-            Assert.True(stopped.Wait(5000));
-            Assert.False(protocol.ScopeCapturing);
-            IScopeBufferMessage buffer = Assert.Single(messages);
-            Assert.Equal(2, buffer.ChannelCount);
-            float[][] records = Records(buffer);
             Assert.Equal(50, records.Length);
-            Assert.Equal(Enumerable.Range(0, 50).Select(i => i * 1000f), records.Select(r => r[0]));
+            Assert.All(records.Skip(1).Select((r, i) => r[0] - records[i][0]), step => Assert.InRange(step, 999f, 1001f));
             Assert.All(records, r => Assert.Equal(12.5f, r[1]));
             Assert.All(records, r => Assert.InRange(r[2], -100f, 100f));
             Assert.True(records.Select(r => r[2]).Distinct().Count() > 1);
+        }
+
+        /// <summary>
+        /// Record times come from the drive's clock, so a capture started after a pause plots on from
+        /// the last one; and the last capture stays in the scope memory, where
+        /// DriveScope.DownloadTraceBinary reads it after the capture has ended.
+        /// </summary>
+        [Fact]
+        public void ASecondCaptureFollowsTheFirstAndStaysInTheScopeMemory()
+        {
+            var drive = TestDrive.At(this.ip, InverterType.AC30);
+            this.SetUpScope(drive, sampleNumber: 20);
+
+            float[][] first = this.CaptureOnce(drive);
+            float[][] second = this.CaptureOnce(drive);
+
+            Assert.True(second[0][0] > first[19][0]);
+            string address = this.proxy.GetParameterValueInfo(drive, this.tags[ParameterTagsEnum.ScopeStartAddrHex]).Value;
+            string length = this.proxy.GetParameterValueInfo(drive, this.tags[ParameterTagsEnum.ScopeMaxLengthHex]).Value;
+            byte[] trace;
+            using (WebClient webClient = HttpFactory.CreateWebClient())
+            {
+                trace = webClient.DownloadData("http://" + this.ip + "/scope_buffer.bin?addr=" + address + "&len=" + length);
+            }
+            Assert.Equal(second.SelectMany(r => r), new ScopeBufferMessage(2, trace, 0, trace.Length).Data);
         }
 
         [Theory]
@@ -193,6 +209,26 @@ namespace Seldelio.DctEthernetComms.Tests
                 return new ScopeProtocolWebSocket(new WebSocketTransport(), proxy);
             }
             return new ScopeProtocolHttp(new HttpTransport(), proxy);
+        }
+
+        /// <summary>
+        /// One ON_START capture of two channels through the drive type's protocol; its records.
+        /// </summary>
+        private float[][] CaptureOnce(ISimpleDriveInfo5 drive)
+        {
+            var protocol = CreateProtocol(drive.DriveType, this.proxy);
+            var messages = new ConcurrentQueue<IScopeBufferMessage>();
+            var stopped = new ManualResetEventSlim();
+            protocol.OnMessage += (sender, message) => messages.Enqueue((IScopeBufferMessage)message);
+            protocol.ScopeCaptureStopped += (sender, e) => stopped.Set();
+
+            protocol.Start(drive, TriggerModeEnum.ON_START, 2);
+
+            Assert.True(stopped.Wait(5000));
+            Assert.False(protocol.ScopeCapturing);
+            IScopeBufferMessage buffer = Assert.Single(messages);
+            Assert.Equal(2, buffer.ChannelCount);
+            return Records(buffer);
         }
 
         private static float[][] Records(IScopeBufferMessage buffer)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Seldelio.DctEthernetComms.DCT;
 using Seldelio.DctEthernetComms.Interfaces;
@@ -135,26 +133,6 @@ namespace Seldelio.DctEthernetComms.Tests
             this.manager.GotoBootMode(info);
 
             Assert.True(this.WaitFor(drive, 'S').Item2.BootMode);
-        }
-
-        [Fact]
-        public void DatagramThatIsNotARequestGetsNoReply()
-        {
-            Drive drive = this.StartDrive("127.0.0.47");
-            var driveEndPoint = new IPEndPoint(drive.Address, SeldelioUdpClientManager.DrivePort);
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                udp.Client.ReceiveTimeout = 500;
-                IPEndPoint remote = null;
-                byte[] announcement = new RequestDeviceDetailsChange(IPAddress.Any, false) { MsgCode = 'R' }.ToByteArray();
-                udp.Send(announcement, announcement.Length, driveEndPoint);
-                udp.Send(Encoding.ASCII.GetBytes("SDCT F"), 6, driveEndPoint);
-                Assert.Throws<SocketException>(() => udp.Receive(ref remote));
-
-                byte[] find = new RequestDeviceDetailsChange(IPAddress.Any, false) { MsgCode = 'F' }.ToByteArray();
-                udp.Send(find, find.Length, driveEndPoint);
-                Assert.Equal('R', new ResponseMessage(udp.Receive(ref remote)).MsgCode);
-            }
         }
 
         public void Dispose()

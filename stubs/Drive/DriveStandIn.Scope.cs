@@ -3,9 +3,11 @@
  * parameters as the library's ScopeProtocolBase describes, with the record format of
  * ScopeBufferMessage and the messages of WebSocketMessage:
  *   - a thread watches Scope Enable; while it is 1 it takes a record every sample period (time in
- *     µs, then for each of No Of Channels channels the value of the parameter whose tag, in hex,
- *     is in that channel's address parameter) into a buffer at ScopeBufferAddress;
- *   - HTTP, port 80: scope_buffer.bin?addr=<hex>&len=<hex> answers the buffer's bytes there;
+ *     µs on the drive's clock, which runs from the stand-in's start, so times keep rising from one
+ *     capture to the next; then for each of No Of Channels channels the value of the parameter
+ *     whose tag, in hex, is in that channel's address parameter) into a buffer at
+ *     ScopeBufferAddress, the scope memory, where the last capture's records stay after Enable 0;
+ *   - HTTP, port 80: scope_buffer.bin?addr=<hex>&len=<hex> answers the scope memory's bytes there;
  *   - WebSocket, ws://<address>:8000/scope: this file answers the RFC 6455 handshake and frames
  *     itself on a TcpListener (Mono's HttpListener refuses the upgrade); after CONFIG_PARAMS a
  *     socket gets a SEND_BUFFER message for every buffer the drive completes.
@@ -51,12 +53,18 @@ namespace DriveStandIn
 
         private readonly object scopeLock = new object();
         private readonly List<Stream> scopeSockets = new List<Stream>();
+        private readonly Stopwatch driveClock = Stopwatch.StartNew();
         private TcpListener scopeListener;
 
         /// <summary>
         /// The capture in progress or held, null while Scope Enable is 0; guarded by scopeLock.
         /// </summary>
         private ScopeCapture capture;
+
+        /// <summary>
+        /// The buffer of the last capture, kept after it ends; guarded by scopeLock.
+        /// </summary>
+        private byte[] scopeMemory = new byte[0];
 
         private class ScopeCapture
         {
@@ -65,6 +73,7 @@ namespace DriveStandIn
             public int RecordBytes;
             public int Records;
             public double PeriodMs;
+            public long StartMicroseconds;
             public byte[] Buffer;
             public long Taken;
             public bool Complete;
@@ -143,6 +152,7 @@ namespace DriveStandIn
                 RecordBytes = (channels + 1) * 4,
                 Records = int.Parse(this.GetValue(ScopeSampleNumbers)),
                 PeriodMs = double.Parse(this.GetValue(ScopeSamplingNumber), CultureInfo.InvariantCulture),
+                StartMicroseconds = (long)(this.driveClock.Elapsed.TotalMilliseconds * 1000),
             };
             if (this.GetValue(ScopeTimeTick) == "0")
             {
@@ -155,6 +165,7 @@ namespace DriveStandIn
             }
             capture.Buffer = new byte[capture.Records * capture.RecordBytes];
             this.capture = capture;
+            this.scopeMemory = capture.Buffer;
             this.SetValue(ScopeStartAddrHex, ScopeBufferAddress.ToString("X"));
             this.SetValue(ScopeMaxLengthHex, capture.Buffer.Length.ToString("X"));
             this.SetValue(ScopeOffsetHex, "0");
@@ -176,7 +187,7 @@ namespace DriveStandIn
             while (c.Taken < due && !c.Complete)
             {
                 int offset = (int)(c.Taken % c.Records) * c.RecordBytes;
-                Array.Copy(BitConverter.GetBytes((float)(c.Taken * c.PeriodMs * 1000)), 0, c.Buffer, offset, 4);
+                Array.Copy(BitConverter.GetBytes((float)(c.StartMicroseconds + c.Taken * c.PeriodMs * 1000)), 0, c.Buffer, offset, 4);
                 for (int i = 0; i < c.ChannelTags.Length; i++)
                 {
                     float value;
@@ -222,7 +233,7 @@ namespace DriveStandIn
             byte[] body;
             lock (this.scopeLock)
             {
-                byte[] buffer = this.capture != null ? this.capture.Buffer : new byte[0];
+                byte[] buffer = this.scopeMemory;
                 body = start < 0 || start + length > buffer.Length ? null : buffer.Skip((int)start).Take(length).ToArray();
             }
             if (body == null)

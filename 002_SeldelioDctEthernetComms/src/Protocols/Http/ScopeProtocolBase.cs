@@ -16,7 +16,8 @@
  *                  records, ScopeOffsetHex to the offset of the first one, Hold=1 (the buffer is
  *                  held until the host writes Hold=0 or Enable=0) and ScopeStatus=2 (complete).
  *                  The host reads the records and stops.
- *   Stop (host)    Enable=0; the drive sets ScopeStatus=0.
+ *   Stop (host)    Enable=0; the drive sets ScopeStatus=0. The last capture's records stay at
+ *                  ScopeStartAddrHex, ScopeMaxLengthHex bytes, until the next capture.
  */
 using System;
 using System.Collections.Generic;

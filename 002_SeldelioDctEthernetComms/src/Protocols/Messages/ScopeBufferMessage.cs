@@ -3,7 +3,7 @@
  * over WebSocket after the SEND_BUFFER code, see WebSocketMessage):
  *
  *   records one after another, each of ChannelCount + 1 floats (4 bytes, little-endian):
- *     time   µs since the capture started
+ *     time   µs on the drive's clock, which runs on from one capture to the next
  *     ch1..chN   the value of the parameter each channel address points at, at that time
  *
  * A trailing part shorter than a float is ignored.
