@@ -111,6 +111,7 @@ namespace AC30Scope.ViewModels
 
         private void DriveScope_ScopeChannelsChanged(object sender, EventArgs e)
         {
+            ScopeChannelsChanged?.Invoke(this, new EventArgs());
         }
 
         public ICommand ReadScopeDataCommand
