@@ -7,7 +7,7 @@
  * window setting and the X axis visible range drive each other: changing TimeWindowSecs moves the
  * axis, and while ShowTimeWindow is on, axis changes write back into TimeWindowSecs. Commands are
  * created on first use and pass the chart visual or the series data to the print and export
- * service, and SaveScopeData hands the series back grouped by scope and ordered by channel number.
+ * service, and SaveScopeData hands the series back in the order of the channels.
  */
 using Seldelio.Common.Command;
 using Seldelio.DctEthernetComms.Interfaces;
@@ -801,15 +801,13 @@ namespace AC30Scope.ViewModels
             // parallel.
             List<IList> xValues = new List<IList>();
             List<IList> yValues = new List<IList>();
-            foreach (var scope in this.multiDriveScope.Scopes.Values)
+            // The viewer's scope object holds no scopes, only the ChannelCollection it read; the
+            // channels are saved in the order InitializeChannels built them from it, which is the
+            // order of the channel setup written beside the data.
+            foreach (var vm in this.ChannelDataVMCollection)
             {
-                // Scopes come in the order of Scopes.Values and channels by ChannelNo within each
-                // scope; a channel whose ScopeId matches no scope is not saved.
-                foreach (var vm in this.ChannelDataVMCollection.Where(c => c.ScopeId == scope.ScopeId).OrderBy(c => c.ChannelNo))
-                {
-                    xValues.Add(vm.DataSeries.XValues);
-                    yValues.Add(vm.DataSeries.YValues);
-                }
+                xValues.Add(vm.DataSeries.XValues);
+                yValues.Add(vm.DataSeries.YValues);
             }
 
             ((IMultiDriveScope2)this.multiDriveScope).SaveScopeDataToFile(xValues, yValues);
