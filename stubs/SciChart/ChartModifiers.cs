@@ -1,5 +1,5 @@
-// Stand-in for SciChart's chart modifiers (mouse zoom, cross-hair cursor): the XAML switches them
-// on and off with IsEnabled; nothing is drawn, so they do nothing.
+// Stand-in for SciChart's chart modifiers (mouse zoom, axis drag, cross-hair cursor): the XAML
+// switches them on and off with IsEnabled; nothing is drawn, so they do nothing.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Markup;
@@ -35,6 +35,16 @@ namespace SciChart.Charting.ChartModifiers
 
     /// <summary>Zooms with the mouse wheel.</summary>
     public class MouseWheelZoomModifier : ChartModifierBase
+    {
+    }
+
+    /// <summary>Moves or scales the X axis dragged with the mouse.</summary>
+    public class XAxisDragModifier : ChartModifierBase
+    {
+    }
+
+    /// <summary>Moves or scales a Y axis dragged with the mouse.</summary>
+    public class YAxisDragModifier : ChartModifierBase
     {
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for SciChart's line series view model, point marker and drawing enums: it keeps the
-// settings a chart would draw with and draws nothing.
+// Stand-in for SciChart's line series, its view model, point marker and drawing enums: it keeps
+// the settings a chart would draw with and draws nothing.
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.PointMarkers;
 using SciChart.Charting.Visuals.RenderableSeries;
@@ -16,6 +16,14 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     public enum LineDrawMode
     {
         ClosedLines
+    }
+
+    /// <summary>
+    /// A line series on a chart, made by SeriesBinding from a series view model: its DataContext
+    /// is the view model and its Style the one the view model's StyleKey names.
+    /// </summary>
+    public class FastLineRenderableSeries : Control
+    {
     }
 }
 
