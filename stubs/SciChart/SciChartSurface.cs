@@ -46,7 +46,7 @@ namespace SciChart.Charting.Visuals
         }
 
         /// <summary>
-        /// The series shown, e.g. a collection of LineRenderableSeriesViewModel.
+        /// The series shown, e.g. those SeriesBinding makes from LineRenderableSeriesViewModels.
         /// </summary>
         public IEnumerable RenderableSeries
         {

@@ -1,6 +1,6 @@
-// Stand-in for SciChart's XAML side: its XAML namespace, mapped to the stand-in's namespaces, and
-// SeriesBinding, which turns series view models into series styled by their StyleKey; nothing is
-// drawn.
+// Stand-in for SciChart's XAML side: its XAML namespace, mapped to the stand-in's namespaces that
+// the app's XAML uses, and SeriesBinding, which turns series view models into series styled by
+// their StyleKey; nothing is drawn.
 using SciChart.Charting.Visuals.RenderableSeries;
 using System;
 using System.Collections;
@@ -11,18 +11,9 @@ using System.Windows.Data;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.ChartModifiers")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Model")]
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Model.ChartSeries")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Model.DataSeries")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Services")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.ViewportManagers")]
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals.Axes")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals.Events")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals.PointMarkers")]
 [assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Charting.Visuals.RenderableSeries")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Data.Model")]
-[assembly: XmlnsDefinition("http://schemas.abtsoftware.co.uk/scichart", "SciChart.Data.Numerics")]
 
 namespace SciChart.Charting.Model.ChartSeries
 {
