@@ -77,7 +77,6 @@ namespace DriveStandIn
             public byte[] Buffer;
             public long Taken;
             public bool Complete;
-            public readonly Stopwatch Clock = Stopwatch.StartNew();
         }
 
         partial void StartScope()
@@ -182,7 +181,7 @@ namespace DriveStandIn
         private byte[] TakeDueRecords()
         {
             ScopeCapture c = this.capture;
-            long due = (long)(c.Clock.Elapsed.TotalMilliseconds / c.PeriodMs) + 1;
+            long due = (long)((this.driveClock.Elapsed.TotalMilliseconds * 1000 - c.StartMicroseconds) / (c.PeriodMs * 1000)) + 1;
             byte[] completed = null;
             while (c.Taken < due && !c.Complete)
             {
