@@ -59,13 +59,15 @@ namespace Seldelio.DctEthernetComms.Tests
                 using (var upgrader = new SeldelioFwUpgrader(new SimpleDriveInfo(reply, client.AdapterIpAddress, client.AdapterSubnetMask, client.AdapterName)))
                 {
                     upgrader.TcpReceivedMessage += (s, e) => messages.Enqueue(e.Message);
-                    upgrader.GotoBootMode(true);
+                    Assert.True(upgrader.GotoBootMode(true));
                     Assert.True(drive.BootMode);
                     upgrader.SendFwStream(new FirmwareFile(FirmwareBytes.Make("3.1.7")));
                     Assert.True(SpinWait.SpinUntil(() => upgrader.DriveState == DriveState.FlashProgramComplete, 5000));
+                    // The drive closes the connection as it restarts; that ends the upgrade's messages.
+                    Thread.Sleep(500);
+                    Assert.Equal(new[] { "ReadyToReceive", "ClientHeaderReceived", "FlashErased", "FlashProgramComplete" }, messages);
                 }
 
-                Assert.Equal(new[] { "ReadyToReceive", "ClientHeaderReceived", "FlashErased", "FlashProgramComplete" }, messages.Take(4));
                 Assert.Equal("3.1.7", Announcement(address, out client).FwVersion);
             }
         }
@@ -80,17 +82,85 @@ namespace Seldelio.DctEthernetComms.Tests
                 SeldelioUdpClient client;
                 ResponseMessage reply = Announcement(address, out client);
 
+                var messages = new ConcurrentQueue<string>();
+
                 using (var upgrader = new SeldelioFwUpgraderOriginal(reply, client.AdapterIpAddress, client.AdapterSubnetMask, SeldelioUdpClientManager.DrivePort))
                 {
+                    upgrader.TcpReceivedMessage += (s, e) => messages.Enqueue(e.Message);
                     upgrader.GotoBootMode(true);
                     Assert.True(drive.BootMode);
                     upgrader.GetFwBytes(new MemoryStream(FirmwareBytes.Make("4.0.2", FirmwareBytes.FactoryApplication)));
                     Assert.True(upgrader.ValidFirmware);
                     upgrader.SendFwStream();
                     Assert.True(SpinWait.SpinUntil(() => upgrader.DriveState == DriveState.FlashProgramComplete, 5000));
+                    Thread.Sleep(500);
+                    Assert.Equal(new[] { "ReadyToReceive", "ClientHeaderReceived", "FlashErased", "FlashProgramComplete" }, messages);
                 }
 
                 Assert.Equal("4.0.2", Announcement(address, out client).FwVersion);
+            }
+        }
+
+        [Fact]
+        public void ConnectThatIsRefusedIsReported()
+        {
+            var messages = new BlockingCollection<string>();
+            using (var upgrader = new SeldelioFwUpgrader(TestDrive.At(IPAddress.Parse("127.0.0.53"), InverterType.AC30)))
+            {
+                upgrader.TcpReceivedMessage += (s, e) => messages.Add(e.Message);
+                upgrader.SendFwStream(new FirmwareFile(FirmwareBytes.Make("3.1.7")));
+                string message;
+                Assert.True(messages.TryTake(out message, 3000), "no message");
+            }
+        }
+
+        /// <summary>
+        /// A drive that takes the request and the header, then drops the connection while the
+        /// program image is written: the failure is reported once and the upgrader stops there.
+        /// </summary>
+        [Fact]
+        public void ConnectionDroppedWhileTheImageIsWrittenIsReportedOnce()
+        {
+            IPAddress address = IPAddress.Parse("127.0.0.54");
+            var listener = new System.Net.Sockets.TcpListener(address, 1000);
+            listener.Start();
+            var messages = new ConcurrentQueue<string>();
+            try
+            {
+                using (var upgrader = new SeldelioFwUpgrader(TestDrive.At(address, InverterType.AC30)))
+                {
+                    upgrader.TcpReceivedMessage += (s, e) => messages.Enqueue(e.Message);
+                    upgrader.SendFwStream(new FirmwareFile(FirmwareBytes.Make("3.1.7", 0, 16 << 20)));
+                    using (System.Net.Sockets.TcpClient drive = listener.AcceptTcpClient())
+                    {
+                        var stream = drive.GetStream();
+                        stream.WriteByte(1);
+                        Read(stream, 128);
+                        stream.WriteByte(3);
+                        Read(stream, FirmwareFile.HeaderLength);
+                        stream.WriteByte(4);
+                        Read(stream, 1000);
+                        drive.LingerState = new System.Net.Sockets.LingerOption(true, 0);
+                    }
+                    Thread.Sleep(1000);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+
+            Assert.Equal(new[] { "ReadyToReceive", "ClientHeaderReceived", "FlashErased" }, messages.Take(3));
+            Assert.Contains(messages, m => m.StartsWith("Unable to write data"));
+            Assert.InRange(messages.Count, 4, 5);
+        }
+
+        private static void Read(Stream stream, int count)
+        {
+            byte[] buffer = new byte[count];
+            for (int read = 0; read < count; )
+            {
+                read += stream.Read(buffer, read, count - read);
             }
         }
     }

@@ -42,6 +42,10 @@ namespace Seldelio.DctEthernetComms.DCT
             }
         }
 
+        /// <summary>
+        /// The MAC id of the drive that ForceDriveRefresh selects when its reply arrives.
+        /// </summary>
+        private string refreshMacId;
         private ISimpleDriveInfo selectedDrive;
         public ISimpleDriveInfo SelectedDrive
         {
@@ -115,6 +119,11 @@ namespace Seldelio.DctEthernetComms.DCT
                     Application.Current.Dispatcher.Invoke(delegate
                     {
                         DriveList.Add(tmp);
+                        if (((ISimpleDriveInfo3)tmp).MacIdString == this.refreshMacId)
+                        {
+                            this.refreshMacId = null;
+                            SelectedDrive = tmp;
+                        }
                     });
                 }
             }
@@ -163,22 +172,10 @@ namespace Seldelio.DctEthernetComms.DCT
         {
             try
             {
-                // The rescan is asynchronous, so the drive is chosen 50 ms later from whatever
-                // replies have come in by then; if the drive has not answered yet, SelectedDrive
-                // becomes null.
+                // The rescan is asynchronous, so the drive is selected on the dispatcher thread
+                // when its reply arrives (SeldelioUdpClientManager_UdpMessageReceived).
+                this.refreshMacId = macId;
                 FindDrives();
-
-                System.Timers.Timer timer = new System.Timers.Timer();
-                timer.Interval = 50;
-                timer.Elapsed += new ElapsedEventHandler((sender, args) =>
-                {
-                    timer.Stop();
-                    timer = null;
-                    // Runs on a timer thread, not the UI thread. The cast throws if any listed
-                    // drive does not implement ISimpleDriveInfo3.
-                    SelectedDrive = DriveList.Where(d => ((ISimpleDriveInfo3)d).MacIdString == macId).FirstOrDefault();
-                });
-                timer.Start();
             }
             catch
             {
@@ -197,10 +194,10 @@ namespace Seldelio.DctEthernetComms.DCT
 
         private void PopulateSelectedDriveInfoKeyValuePairs()
         {
-            // The old list is kept when the new selection is null or has no MAC id.
+            // The list stays empty when the new selection is null or has no MAC id.
+            this.selectedDriveInfoKeyValuePairs.Clear();
             if (this.SelectedDrive != null && this.SelectedDrive.MacId != null)
             {
-                this.selectedDriveInfoKeyValuePairs.Clear();
                 foreach (PropertyInfo pi in this.SelectedDrive.GetType().GetProperties())
                 {
                     try

@@ -142,24 +142,32 @@ namespace Seldelio.DctEthernetComms.DCT
                     StringBuilder allFiles = new StringBuilder();
 
                     // Looks through subfolders too, so the per-version folders made by
-                    // AddFirmwareFile are picked up. Any file that cannot be read or parsed makes
-                    // the constructor throw.
+                    // AddFirmwareFile are picked up. A file that cannot be read or parsed is left
+                    // out of the list.
                     List<string> fns30p = Directory.EnumerateFiles(FwSourceFolder, "*.30p", SearchOption.AllDirectories).ToList();
                     List<string> fns30x = Directory.EnumerateFiles(FwSourceFolder, "*.30x", SearchOption.AllDirectories).ToList();
 
                     foreach (string fn in fns30x)
                     {
-                        byte[] temp = File.ReadAllBytes(fn);
-                        IFirmwareFile1 ff1 = new FirmwareFile(temp);
-                        IFirmware newFw = new Firmware(ff1, fn);
-                        FirmwareVersions.Add(newFw);
+                        try
+                        {
+                            byte[] temp = File.ReadAllBytes(fn);
+                            IFirmwareFile1 ff1 = new FirmwareFile(temp);
+                            IFirmware newFw = new Firmware(ff1, fn);
+                            FirmwareVersions.Add(newFw);
+                        }
+                        catch { }
                     }
                     foreach (var fn in fns30p)
                     {
-                        byte[] temp = File.ReadAllBytes(fn);
-                        IFirmwareFile1 ff1 = new FirmwareFile(temp);
-                        IFirmware newFw = new Firmware(ff1, fn);
-                        FirmwareVersions.Add(newFw);
+                        try
+                        {
+                            byte[] temp = File.ReadAllBytes(fn);
+                            IFirmwareFile1 ff1 = new FirmwareFile(temp);
+                            IFirmware newFw = new Firmware(ff1, fn);
+                            FirmwareVersions.Add(newFw);
+                        }
+                        catch { }
                     }
                 }
             }
@@ -181,17 +189,7 @@ namespace Seldelio.DctEthernetComms.DCT
                         fi.Directory.Delete();
                     }
                 }
-                // List.Sort is not stable, so the second sort does not keep the order from the
-                // first one; the result is ascending by minor version, which is the opposite of
-                // SortVersions.
-                FirmwareVersions.Sort(delegate(IFirmware x, IFirmware y)
-                {
-                    return x.FactoryApplicationIncluded.CompareTo(y.FactoryApplicationIncluded);
-                });
-                FirmwareVersions.Sort(delegate (IFirmware x, IFirmware y)
-                {
-                    return Int32.Parse(x.Version.Split('.')[1]).CompareTo(Int32.Parse(y.Version.Split('.')[1]));
-                });
+                SortVersions();
             }
             catch { }
         }

@@ -127,20 +127,27 @@ namespace Seldelio.DctEthernetComms.DCT
 
         /// <summary>
         /// Maps the ping result onto the TcpConnect states and reports it on the UDP event, not the
-        /// TCP one. e.Reply is null when the ping itself failed, so Status would then throw here.
+        /// TCP one. e.Reply is null when the ping itself failed, which counts as TcpConnectFailed.
+        /// BootMode, which only the drive's UDP reply reports and GotoBootMode waits for, is not
+        /// replaced by a ping result.
         /// </summary>
         private void ping_PingCompleted(object sender, PingCompletedEventArgs e)
         {
-            if (e.Reply.Status == IPStatus.Success)
+            FwUpgraderState pingState;
+            if (e.Reply != null && e.Reply.Status == IPStatus.Success)
             {
-                FwUpgraderState = FwUpgraderState.TcpConnectSuccess;
+                pingState = FwUpgraderState.TcpConnectSuccess;
             }
             else
             {
-                FwUpgraderState = FwUpgraderState.TcpConnectFailed;
+                pingState = FwUpgraderState.TcpConnectFailed;
             }
 
-            RaiseUdpMessage(FwUpgraderState.ToString());
+            if (FwUpgraderState != FwUpgraderState.BootMode)
+            {
+                FwUpgraderState = pingState;
+            }
+            RaiseUdpMessage(pingState.ToString());
         }
 
 
@@ -176,8 +183,7 @@ namespace Seldelio.DctEthernetComms.DCT
 
         /// <summary>
         /// Builds the request header and splits the firmware file into its header and program
-        /// image. The stream is closed in every case, and any failure leaves the earlier byte
-        /// arrays and flags as they were.
+        /// image. The stream is closed in every case, and a failure clears ValidFirmware.
         /// </summary>
         public void GetFwBytes(System.IO.Stream myStream)
         {
@@ -194,10 +200,8 @@ namespace Seldelio.DctEthernetComms.DCT
                 byte[] fileStreamLength = new byte[64];
                 System.Text.Encoding.ASCII.GetBytes(len.ToString()).CopyTo(fileStreamLength, 0);
                 fileStreamLength.CopyTo(flashUpgradeRequestHeaderBytes, 64);
-                byte[] snapfileByte = new byte[myStream.Length];
-                // A single Read call can return fewer bytes than requested, and its return value
-                // is not checked, so the end of the buffer can stay zero on such streams.
-                myStream.Read(snapfileByte, 0, snapfileByte.Length);
+                // BinaryReader.ReadBytes reads on until it has the whole length or the stream ends.
+                byte[] snapfileByte = new BinaryReader(myStream).ReadBytes(len);
                 FirmwareFile firmwareFile = new FirmwareFile(snapfileByte);
                 firmareHeaderBytes = firmwareFile.FirmwareHeaderBytes;
                 firmwareProgramBytes = firmwareFile.FirmwareProgramBytes;
@@ -207,6 +211,7 @@ namespace Seldelio.DctEthernetComms.DCT
             }
             catch
             {
+                ValidFirmware = false;
             }
             finally
             {
@@ -263,8 +268,7 @@ namespace Seldelio.DctEthernetComms.DCT
             }
 
             // A PingCompleted callback sets FwUpgraderState to TcpConnectSuccess or
-            // TcpConnectFailed. If it lands before the UDP reply, this can cut the wait short or
-            // overwrite BootMode.
+            // TcpConnectFailed, but leaves BootMode once the UDP reply has set it.
             TestDriveConnection(true);
 
             int cnt = 20;
@@ -332,8 +336,7 @@ namespace Seldelio.DctEthernetComms.DCT
         #region TCPClient
 
         /// <summary>
-        /// EndConnect throws when the connect failed, and this catch discards that error, so a
-        /// failed connect raises no message.
+        /// EndConnect throws when the connect failed; that error is raised as a TCP text message.
         /// </summary>
         private void TcpClientConnected(IAsyncResult result)
         {
@@ -363,8 +366,9 @@ namespace Seldelio.DctEthernetComms.DCT
                         }
                     }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                RaiseTcpMessage(ex.Message);
             }
             finally
             {
@@ -459,17 +463,22 @@ namespace Seldelio.DctEthernetComms.DCT
         //The read event is not being used so that the bytes can be read from the buffer in a loop.
         private void StartListeningThread()
         {
-            // The loop reads until listenFlag is cleared. A reply of exactly one byte is a state
-            // code, and any other length is shown as ASCII text.
+            // The loop reads until listenFlag is cleared, the drive closes the connection or a read
+            // fails. A reply of exactly one byte is a state code, and any other length is shown as
+            // ASCII text.
             System.Threading.Tasks.Task.Run(() =>
             {
                 while(listenFlag)
                 {
                     try
                     {
-                        // When the drive closes the connection, Read returns 0 at once. That
-                        // produces an empty text message every 100 ms until the loop stops.
+                        // When the drive closes the connection, for example as it restarts after
+                        // flashing, Read returns 0.
                         int bytesRead = tcpStream.Read(receiveBuffer, 0, receiveBuffer.Length);
+                        if (bytesRead == 0)
+                        {
+                            break;
+                        }
                         // Only the first bytesRead bytes are current. The rest of the shared
                         // buffer still holds bytes from earlier reads.
                         List<byte> receivedBytes = receiveBuffer.ToList().Take(bytesRead).ToList();
@@ -486,9 +495,9 @@ namespace Seldelio.DctEthernetComms.DCT
                     }
                     catch (Exception ex)
                     {
-                        // The loop does not stop on an exception, so a stream that keeps failing
-                        // reports the same error over and over.
+                        // The connection is not read again after a failed read.
                         RaiseTcpMessage(ex.Message);
+                        break;
                     }
                 }
                 tcpClient.Close();
@@ -496,12 +505,19 @@ namespace Seldelio.DctEthernetComms.DCT
         }
 
         /// <summary>
-        /// EndWrite rethrows any write error here, on the callback thread, where no handler catches
-        /// it.
+        /// EndWrite rethrows any write error here, on the callback thread; it is raised as a TCP
+        /// text message.
         /// </summary>
         private void WriteCompleted(IAsyncResult result)
         {
-            tcpStream.EndWrite(result);
+            try
+            {
+                tcpStream.EndWrite(result);
+            }
+            catch (Exception ex)
+            {
+                RaiseTcpMessage(ex.Message);
+            }
         }
 
         #endregion
@@ -553,18 +569,21 @@ namespace Seldelio.DctEthernetComms.DCT
         #endregion
 
         /// <summary>
-        /// Stops the timer and detaches handlers. The listening task ends only after its current
-        /// read returns, and the TCP client is closed there, not here.
+        /// Stops the timer, detaches handlers and closes the TCP client, which ends a read in
+        /// progress on the listening task.
         /// </summary>
         public void Dispose()
         {
             listenFlag = false;
+            tcpClient.Close();
             if (bootModeKeepAwake != null)
             {
                 bootModeKeepAwake.Stop();
                 bootModeKeepAwake.Elapsed -= new ElapsedEventHandler(bootModeKeepAwake_Elapsed);
+                bootModeKeepAwake.Dispose();
             }
             ping.PingCompleted -= new PingCompletedEventHandler(ping_PingCompleted);
+            ping.Dispose();
             seldelioUdpClientManager.UdpMessageReceived -= new EventHandler<MessageReceivedEventArgs>(SeldelioUdpClientManager_UdpMessageReceived);
         }
 

@@ -129,9 +129,12 @@ namespace Seldelio.DctEthernetComms.DCT
 
         #region Ping
 
+        /// <summary>
+        /// e.Reply is null when the ping itself failed, which counts as TcpConnectFailed.
+        /// </summary>
         private void ping_PingCompleted(object sender, PingCompletedEventArgs e)
         {
-            if (e.Reply.Status == IPStatus.Success)
+            if (e.Reply != null && e.Reply.Status == IPStatus.Success)
             {
                 FwUpgraderState = FwUpgraderState.TcpConnectSuccess;
             }
@@ -342,8 +345,9 @@ namespace Seldelio.DctEthernetComms.DCT
         //The read event is not being used so that the bytes can be read from the buffer in a loop.
         private void StartListeningThread()
         {
-            // The loop stops on IsDisposing. Afterwards it closes the client and sets it to null,
-            // so a later Connect would throw on tcpClient.Client.
+            // The loop stops on IsDisposing, when the drive closes the connection or when a read
+            // fails. Afterwards it closes the client and sets it to null, so a later Connect would
+            // throw on tcpClient.Client.
             Task.Run(() =>
             {
                 while (!IsDisposing)
@@ -351,6 +355,10 @@ namespace Seldelio.DctEthernetComms.DCT
                     try
                     {
                         int bytesRead = tcpStream.Read(receiveBuffer, 0, receiveBuffer.Length);
+                        if (bytesRead == 0)
+                        {
+                            break;
+                        }
                         List<byte> receivedBytes = receiveBuffer.ToList().Take(bytesRead).ToList();
 
                         if (receivedBytes.Count == 1)
@@ -364,9 +372,9 @@ namespace Seldelio.DctEthernetComms.DCT
                     }
                     catch (Exception ex)
                     {
-                        // Because this message calls SendNextDriveMessage, a repeated read error
-                        // also sends the current part again on every pass.
+                        // The connection is not read again after a failed read.
                         RaiseTcpMessage(ex.Message );
+                        break;
                     }
                 }
                 if (tcpClient.Connected)
@@ -381,23 +389,34 @@ namespace Seldelio.DctEthernetComms.DCT
 
         private void WriteCompleted(IAsyncResult result)
         {
-            tcpStream.EndWrite(result);
+            try
+            {
+                tcpStream.EndWrite(result);
+            }
+            catch (Exception ex)
+            {
+                RaiseTcpMessage(ex.Message);
+            }
         }
 
         #endregion
 
         /// <summary>
-        /// Disposes the UDP client and waits 200 ms. The listening task notices IsDisposing only
-        /// after its current read returns.
+        /// Closes the TCP client, which ends a read in progress on the listening task, stops the
+        /// timer and the ping, then disposes the UDP client and waits 200 ms.
         /// </summary>
         public void Dispose()
         {
             IsDisposing = true;
+            tcpClient?.Close();
             if (bootModeKeepAwake != null)
             {
                 bootModeKeepAwake.Stop();
                 bootModeKeepAwake.Elapsed -= new ElapsedEventHandler(bootModeKeepAwake_Elapsed);
+                bootModeKeepAwake.Dispose();
             }
+            ping.PingCompleted -= new PingCompletedEventHandler(ping_PingCompleted);
+            ping.Dispose();
             if (seldelioUdpClient != null)
             {
                 seldelioUdpClient.UdpReceivedMessage -= new EventHandler<MessageReceivedEventArgs>(comms_UdpReceivedMessage);
@@ -435,8 +454,7 @@ namespace Seldelio.DctEthernetComms.DCT
                 byte[] fileStreamLength = new byte[64];
                 Encoding.ASCII.GetBytes(len.ToString()).CopyTo(fileStreamLength, 0);
                 fileStreamLength.CopyTo(flashUpgradeRequestHeaderBytes, 64);
-                byte[] snapfileByte = new byte[myStream.Length];
-                myStream.Read(snapfileByte, 0, snapfileByte.Length);
+                byte[] snapfileByte = new BinaryReader(myStream).ReadBytes(len);
                 FirmwareFile firmwareFile = new FirmwareFile(snapfileByte);
                 firmareHeaderBytes = firmwareFile.FirmwareHeaderBytes;
                 firmwareProgramBytes = firmwareFile.FirmwareProgramBytes;
@@ -446,6 +464,7 @@ namespace Seldelio.DctEthernetComms.DCT
             }
             catch (Exception)
             {
+                ValidFirmware = false;
             }
             finally
             {
