@@ -15,7 +15,7 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     /// </summary>
     public enum LineDrawMode
     {
-        ClosedLines
+        Gaps
     }
 
     /// <summary>

@@ -228,7 +228,7 @@ namespace AC30Scope.ViewModels
 			// through this handler.
 			this.PropertyChanged += ChannelDataVM_PropertyChanged;
 			// NaN points break the line, which is how AddNullData marks gaps between captures.
-			DrawNaNAs = LineDrawMode.ClosedLines;
+			DrawNaNAs = LineDrawMode.Gaps;
 			StyleKey = "ChannelStyles";
 		}
 		public System.Windows.Input.ICommand DecreaseLineWidthCommand
