@@ -300,9 +300,9 @@ namespace AC30Scope.ViewModels
             // Series names follow Drive:Name, with " (Units)" added only when units are set; for
             // example Drive1:Speed (rpm).
             channelDataVM.DataSeries.SeriesName = scopeChannel.ParentDriveName + ":" + scopeChannel.Name + (String.IsNullOrEmpty(scopeChannel.Units) ? string.Empty : " (" + scopeChannel.Units + ")");
-            // The FIFO size is chosen from the operating system's bitness, not the process's, so a
-            // 32-bit process on a 64-bit OS still gets 1800000 points per channel.
-            if (Environment.Is64BitOperatingSystem)
+            // The FIFO size is chosen from the process's bitness, so a 32-bit process on a 64-bit
+            // OS gets 900000 points per channel.
+            if (Environment.Is64BitProcess)
             {
                 //64 bit
                 channelDataVM.DataSeries.FifoCapacity = 1800000;
@@ -338,8 +338,8 @@ namespace AC30Scope.ViewModels
             {
                 Views.EditChannelsCW content = new Views.EditChannelsCW();
                 // Selecting the first channel also fills NewParameterTag and shows the search
-                // panel. This throws if the collection is empty.
-                this.SelectedChannel = ChannelDataVMCollection[0];
+                // panel. With no channels nothing is selected, and the dialog still opens.
+                this.SelectedChannel = ChannelDataVMCollection.FirstOrDefault();
                 content.DataContext = this;
 
                 // set the dialog window as topmost, otherwise Main Window overlap this dialog window if user press tab key
