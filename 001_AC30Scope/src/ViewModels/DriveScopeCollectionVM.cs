@@ -115,9 +115,8 @@ namespace AC30Scope.ViewModels
             get
             {
                 // The flat list is built lazily from each scope's channels in scope order and
-                // channel order. Clearing it with ClearChannelData makes it rebuild on next read,
-                // after scopes are added or removed. The data handler and InsertNullAfterPause
-                // depend on this order.
+                // channel order. Clearing it makes it rebuild on next read, after scopes are added
+                // or removed. The data handler and InsertNullAfterPause depend on this order.
                 if (channelDataVMCollection.Count == 0)
                 {
                     foreach (DriveScopeVM driveScopeVM in DriveScopeViewModels)
@@ -724,13 +723,17 @@ namespace AC30Scope.ViewModels
         {
             // Order matters: unhook and remove the axes before the drive is removed and disposed.
             // The flat channel list is cleared last so that it rebuilds without this scope's
-            // channels.
+            // channels; the other scopes' data is kept.
             driveScopeVM.ScopeChannelsChanged -= DriveScopeVM_ScopeChannelsChanged;
             YAxes.RemoveCollection(driveScopeVM.YAxes);
             multiDriveScope.RemoveScope(driveScopeVM.DriveScope);
+            // The selection moves before the removal, which would otherwise leave the list box
+            // bound to it with no selection.
+            if (SelectedDriveScopeVM == driveScopeVM) SelectedDriveScopeVM = DriveScopeViewModels.FirstOrDefault(vm => vm != driveScopeVM);
             DriveScopeViewModels.Remove(driveScopeVM);
             driveScopeVM.Dispose();
-            ClearChannelData();
+            channelDataVMCollection.Clear();
+            OnPropertyChanged("ChannelDataVMCollection");
 
             SendCloseRequestIfNoScopes();
             OnPropertyChanged("IsMultiScope");
@@ -753,8 +756,10 @@ namespace AC30Scope.ViewModels
                 driveScopeVM.ScopeChannelsChanged += DriveScopeVM_ScopeChannelsChanged;
                 DriveScopeViewModels.Add(driveScopeVM);
                 // The flat list is cleared so that it rebuilds with the new scope's channels added
-                // at the end, which keeps the per-scope index mapping right.
-                ClearChannelData();
+                // at the end, which keeps the per-scope index mapping right. The existing scopes'
+                // data is kept.
+                channelDataVMCollection.Clear();
+                OnPropertyChanged("ChannelDataVMCollection");
                 YAxes.AddCollection(driveScopeVM.YAxes);
                 // Setting the selection also hides the other scopes' channels unless all channels
                 // are shown.
@@ -814,45 +819,50 @@ namespace AC30Scope.ViewModels
         public void ExportChartToExcel()
         {
             // The current culture is swapped for a copy that uses "." as the decimal point during
-            // export, then restored. If the export throws, the swapped culture stays in place.
+            // export, then restored, also when the export throws.
             CultureInfo cultureInfoCurrent = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             CultureInfo cultureInfo = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             cultureInfo.NumberFormat.NumberDecimalSeparator = ".";
             Thread.CurrentThread.CurrentCulture = cultureInfo;
 
-            Dictionary<string, List<IChartDataObject>> data = new Dictionary<string, List<IChartDataObject>>();
-            foreach (DriveScopeVM driveScopeVM in DriveScopeViewModels)
+            try
             {
-                foreach (ChannelDataVM cdVM in driveScopeVM.ChannelDataVMCollection)
+                Dictionary<string, List<IChartDataObject>> data = new Dictionary<string, List<IChartDataObject>>();
+                foreach (DriveScopeVM driveScopeVM in DriveScopeViewModels)
                 {
-                    List<IChartDataObject> lstTmp = new List<IChartDataObject>();
+                    foreach (ChannelDataVM cdVM in driveScopeVM.ChannelDataVMCollection)
+                    {
+                        List<IChartDataObject> lstTmp = new List<IChartDataObject>();
 
-                    foreach (TimeSpan xVal in ((IDataSeries<TimeSpan, double>)((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries)).XValues)
-                    {
-                        lstTmp.Add(new TmpCharData(xVal, null));
+                        foreach (TimeSpan xVal in ((IDataSeries<TimeSpan, double>)((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries)).XValues)
+                        {
+                            lstTmp.Add(new TmpCharData(xVal, null));
+                        }
+                        int ii = 0;
+                        // Y values are matched to X values by position, so both series must have
+                        // the same length.
+                        foreach (double yVal in ((IDataSeries<TimeSpan, double>)((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries)).YValues)
+                        {
+                            lstTmp[ii].Value = (float)yVal;
+                            ii++;
+                        }
+                        string name = driveScopeVM.DriveName + ":" + cdVM.Name + (!string.IsNullOrEmpty(cdVM.Units) ? " (" + cdVM.Units + ")" : string.Empty);
+                        // A repeated name has the channel number added. If that name is also
+                        // taken, Add throws.
+                        if (data.ContainsKey(name))
+                        {
+                            name += cdVM.ChannelNo;
+                        }
+                        data.Add(name, lstTmp);
                     }
-                    int ii = 0;
-                    // Y values are matched to X values by position, so both series must have the
-                    // same length.
-                    foreach (double yVal in ((IDataSeries<TimeSpan, double>)((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries)).YValues)
-                    {
-                        lstTmp[ii].Value = (float)yVal;
-                        ii++;
-                    }
-                    string name = driveScopeVM.DriveName + ":" + cdVM.Name + (!string.IsNullOrEmpty(cdVM.Units) ? " (" + cdVM.Units + ")" : string.Empty);
-                    // A repeated name has the channel number added. If that name is also taken,
-                    // Add throws.
-                    if (data.ContainsKey(name))
-                    {
-                        name += cdVM.ChannelNo;
-                    }
-                    data.Add(name, lstTmp);
                 }
+
+                printService.ExportToExcel(data);
             }
-
-            printService.ExportToExcel(data);
-
-            Thread.CurrentThread.CurrentCulture = cultureInfoCurrent;
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultureInfoCurrent;
+            }
         }
 
         /// <summary>
