@@ -88,7 +88,7 @@ namespace AC30Scope.ViewModels
                 // Reads the first two samples of channel 0, so that channel needs at least two
                 // points or indexing throws.
                 TimeBaseStart = driveScope.ChartDataCollection[0][0].TimeStamp;
-                TimeBaseResolution = TimeBaseStart - driveScope.ChartDataCollection[0][1].TimeStamp;
+                TimeBaseResolution = driveScope.ChartDataCollection[0][1].TimeStamp - TimeBaseStart;
 
                 timeBaseInformationCaptured = true;
             }
@@ -262,14 +262,13 @@ namespace AC30Scope.ViewModels
         {
             // Two view models count as equal when their drives share an IP address; both arguments
             // must be non-null with a drive scope.
-            return x.DriveScope.ParentDriveIpAddress == y.DriveScope.ParentDriveIpAddress;
+            return x.DriveScope.ParentDriveIpAddress.Equals(y.DriveScope.ParentDriveIpAddress);
         }
 
         public int GetHashCode(DriveScopeVM obj)
         {
-            // Hash is per instance, so equal-address view models can hash differently and hashed
-            // lookups may treat them as distinct.
-            return obj.GetHashCode();
+            // Hashed by the drive's IP address, the same value Equals compares.
+            return obj.DriveScope.ParentDriveIpAddress.GetHashCode();
         }
     }
 
@@ -474,9 +473,9 @@ namespace AC30Scope.ViewModels
             }
             else
             {
-                // The lambda captures index directly, so the dispatcher thread calls the base
-                // removal without this method's range check.
-                _dispatcher.Invoke(DispatcherPriority.DataBind, new SendOrPostCallback((c) => { base.RemoveItem(index); }), index);
+                // RemoveItem runs again on the dispatcher thread and takes the checked, locked
+                // branch there.
+                _dispatcher.Invoke(DispatcherPriority.DataBind, new SendOrPostCallback((c) => { RemoveItem(index); }), index);
         }
         }
 
