@@ -133,6 +133,7 @@ namespace AC30Scope.ViewModels
         private void DriveBrowser_OnDriveSelected(object sender, EventArgs e)
         {
             OnPropertyChanged("SelectedDrive");
+            OnPropertyChanged("DriveNotSelected");
         }
         #endregion
         #region Commands

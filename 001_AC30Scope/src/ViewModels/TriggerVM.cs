@@ -197,6 +197,7 @@ namespace AC30Scope.ViewModels
                 this.OnPropertyChanged(nameof(ShowTriggerSettings));
                 this.OnPropertyChanged(nameof(ShowOffset));
                 this.OnPropertyChanged(nameof(ShowTimeTickSettings));
+                this.OnPropertyChanged(nameof(AutoModeNotSupportedMessage));
                 this.OnPropertyChanged(nameof(TimeTick));
                 this.OnPropertyChanged(nameof(this.TriggerMode));
             }

@@ -50,9 +50,9 @@ namespace AC30Scope.Views
                     dsvm.AddScope();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 

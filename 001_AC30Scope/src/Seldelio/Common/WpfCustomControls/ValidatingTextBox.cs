@@ -68,6 +68,7 @@ namespace Seldelio.Common.WpfCustomControls
 
         private void ValidatingTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
+            SetValue(ValidatingTextBox.IsSelectedDependencyProperty, false);
             SetValueAccordingToPrecision();
         }
 
