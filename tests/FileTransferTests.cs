@@ -91,6 +91,15 @@ namespace Seldelio.DctEthernetComms.Tests
         }
 
         [Fact]
+        public void CopyOfAMissingFileFails()
+        {
+            UploadCompletedEventArgs done = this.Upload(() => this.transfer.CopyFile(this.ip, "local", "usb1", "/", "/", "not there.bin", "not there.bin"));
+
+            Assert.False(done.Success);
+            Assert.NotNull(done.Error);
+        }
+
+        [Fact]
         public void MissingFileDownloadFailsWithTheDrivesMessage()
         {
             DownloadCompletedEventArgs done = this.Download(() => this.transfer.GetFromDrive(this.ip, "local", "/", Path.GetTempPath(), "nothing.bin", "nothing.bin"));

@@ -110,13 +110,12 @@ namespace Seldelio.DctEthernetComms.FileTransfer
 
         /// <summary>
         /// Second half of CopyFile: takes the downloaded bytes and uploads them with WriteToDrive.
-        /// If the download failed, reading e.Result throws, so the upload never starts and no
-        /// completion event is raised for the copy.
+        /// If the download failed, the upload never starts and UploadCompleted reports the error
+        /// for the copy.
         /// </summary>
         void WebClient_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
             CopyObject copyObject = e.UserState as CopyObject;
-            byte[] file = e.Result;
             // The download client must be released before WriteToDrive, because WriteToDrive
             // replaces the single shared webClient field with a new instance.
             if (webClient != null)
@@ -127,6 +126,14 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 webClient.Dispose();
                 webClient = null;
             }
+
+            if (e.Error != null)
+            {
+                if (UploadCompleted != null)
+                    UploadCompleted(this, new UploadCompletedEventArgs() { Error = e.Error.Message, Success = false });
+                return;
+            }
+            byte[] file = e.Result;
 
             // DestinationFolder and DestinationFileName are joined as given, so the folder must
             // already end with a slash when a folder is used.
