@@ -76,8 +76,8 @@ namespace Seldelio.DctEthernetComms.FileTransfer
         /// </summary>
         private TimeSpan timer = new TimeSpan();
         /// <summary>
-        /// Only one transfer can be tracked at a time; each start method overwrites this field
-        /// without disposing the previous client.
+        /// Only one transfer can be tracked at a time; each start method overwrites this field, and a
+        /// completion releases its client only while this field still holds it.
         /// </summary>
         private WebClient webClient = null;
         public void CopyFile(IPAddress ipaddress, string sourceDisk, string destinationDisk,
@@ -118,7 +118,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
             CopyObject copyObject = e.UserState as CopyObject;
             // The download client must be released before WriteToDrive, because WriteToDrive
             // replaces the single shared webClient field with a new instance.
-            if (webClient != null)
+            if (webClient == sender)
             {
                 webClient.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
                 webClient.DownloadDataCompleted -= WebClient_DownloadDataCompleted;
@@ -267,7 +267,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 args.Success = false;
             }
 
-            if (webClient != null)
+            if (webClient == sender)
             {
                 webClient.UploadProgressChanged -= WebClient_UploadProgressChanged;
                 webClient.UploadDataCompleted -= WebClient_UploadDataCompleted;
@@ -386,7 +386,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
 
             // Cleanup runs before subscribers are told, so a subscriber may start a new transfer
             // in its handler without its new client being disposed here.
-            if (webClient != null)
+            if (webClient == sender)
             {
                 webClient.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
                 webClient.DownloadFileCompleted -= WebClient_DownloadFileCompleted;
