@@ -77,6 +77,15 @@ namespace Seldelio.DctEthernetComms.Tests
         }
 
         [Fact]
+        public void BatchFromAnAddressWithNoDriveGivesInvalidEntries()
+        {
+            var values = this.service.GetParameterValueInfos(IPAddress.Parse("127.0.0.34"), new List<long> { 17, 40 }).ParameterList;
+
+            Assert.Equal(new long[] { 17, 40 }, values.Select(p => p.PNO));
+            Assert.All(values, p => Assert.False(p.ValidTag));
+        }
+
+        [Fact]
         public void EnumParameterInEnglish()
         {
             this.service.SetParameterValue(this.ip, 40, "0");

@@ -526,7 +526,10 @@ namespace Seldelio.DctEthernetComms.ParameterService
 
             JavaScriptSerializer deserializer = new JavaScriptSerializer();
 
-            return deserializer.Deserialize<ParameterValueInfoCollection>(response);
+            // A failed request gives an empty reply, which reads as null; each tag of the batch then
+            // gets the invalid entry that a single read gives.
+            ParameterValueInfoCollection results = deserializer.Deserialize<ParameterValueInfoCollection>(response);
+            return (results == null) ? new ParameterValueInfoCollection() { Parameters = batchOfTags.ConvertAll(t => (ParameterValueInfo)ParameterValueInfoCollection.GetInvalidParameter(t)) } : results;
         }
 
 
