@@ -149,7 +149,7 @@ namespace Seldelio.DctEthernetComms.Scope
                     stackFrequency = stackFrequency.Replace(".",
                         CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator);
 
-                    var result = decimal.Parse(stackFrequency);
+                    var result = decimal.Parse(stackFrequency, CultureInfo.CurrentUICulture);
 
                     return result;
                 }
@@ -250,14 +250,14 @@ namespace Seldelio.DctEthernetComms.Scope
                 result = result.Replace(".",
                     CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator);
 
-                var r = float.Parse(result);
+                var r = float.Parse(result, CultureInfo.CurrentUICulture);
 
                 return r;
             }
 
             set
             {
-                string result = value.ToString().Replace(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, ".");
+                string result = value.ToString(CultureInfo.CurrentUICulture).Replace(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, ".");
                 this.parameterSvc.SetParameterValue(
                     this.drive,
                     this.tags[ParameterTagsEnum.TriggerLevel],
