@@ -76,8 +76,8 @@ namespace Seldelio.DctEthernetComms.FileTransfer
         /// </summary>
         private TimeSpan timer = new TimeSpan();
         /// <summary>
-        /// Only one transfer can be tracked at a time; each start method overwrites this field
-        /// without disposing the previous client.
+        /// Only one transfer can be tracked at a time; each start method overwrites this field, and a
+        /// completion releases its client only while this field still holds it.
         /// </summary>
         private WebClient webClient = null;
         public void CopyFile(IPAddress ipaddress, string sourceDisk, string destinationDisk,
@@ -110,16 +110,15 @@ namespace Seldelio.DctEthernetComms.FileTransfer
 
         /// <summary>
         /// Second half of CopyFile: takes the downloaded bytes and uploads them with WriteToDrive.
-        /// If the download failed, reading e.Result throws, so the upload never starts and no
-        /// completion event is raised for the copy.
+        /// If the download failed, the upload never starts and UploadCompleted reports the error
+        /// for the copy.
         /// </summary>
         void WebClient_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
             CopyObject copyObject = e.UserState as CopyObject;
-            byte[] file = e.Result;
             // The download client must be released before WriteToDrive, because WriteToDrive
             // replaces the single shared webClient field with a new instance.
-            if (webClient != null)
+            if (webClient == sender)
             {
                 webClient.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
                 webClient.DownloadDataCompleted -= WebClient_DownloadDataCompleted;
@@ -127,6 +126,14 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 webClient.Dispose();
                 webClient = null;
             }
+
+            if (e.Error != null)
+            {
+                if (UploadCompleted != null)
+                    UploadCompleted(this, new UploadCompletedEventArgs() { Error = e.Error.Message, Success = false });
+                return;
+            }
+            byte[] file = e.Result;
 
             // DestinationFolder and DestinationFileName are joined as given, so the folder must
             // already end with a slash when a folder is used.
@@ -260,7 +267,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                 args.Success = false;
             }
 
-            if (webClient != null)
+            if (webClient == sender)
             {
                 webClient.UploadProgressChanged -= WebClient_UploadProgressChanged;
                 webClient.UploadDataCompleted -= WebClient_UploadDataCompleted;
@@ -379,7 +386,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
 
             // Cleanup runs before subscribers are told, so a subscriber may start a new transfer
             // in its handler without its new client being disposed here.
-            if (webClient != null)
+            if (webClient == sender)
             {
                 webClient.DownloadProgressChanged -= WebClient_DownloadProgressChanged;
                 webClient.DownloadFileCompleted -= WebClient_DownloadFileCompleted;
