@@ -395,7 +395,13 @@ namespace Seldelio.DctEthernetComms.DCT
             }
             catch (Exception ex)
             {
-                RaiseTcpMessage(ex.Message);
+                // After FlashProgramComplete the drive closes the connection as it restarts, and
+                // the listener closes it here too, so a write that completes after that has not
+                // failed.
+                if (DriveState != DriveState.FlashProgramComplete)
+                {
+                    RaiseTcpMessage(ex.Message);
+                }
             }
         }
 
