@@ -293,7 +293,7 @@ namespace AC30Scope.ViewModels
                     // the flat list holding each scope's channels together and in the same order
                     // as ChartDataCollection. If no channel matches, IndexOf returns -1 and the
                     // indexer below throws.
-                    int channelVMUsed = ChannelDataVMCollection.IndexOf(ChannelDataVMCollection.Where(c=> c.YAxisId.StartsWith( driveScope.ScopeId.ToString())).FirstOrDefault());
+                    int channelIndex = ChannelDataVMCollection.IndexOf(ChannelDataVMCollection.Where(c=> c.YAxisId.StartsWith( driveScope.ScopeId.ToString())).FirstOrDefault());
                     foreach (var group in driveScope.ChartDataCollection)
                     {
                         bool firstData = true;
@@ -303,7 +303,7 @@ namespace AC30Scope.ViewModels
                         {
                             // Read again for every sample, so a sample added on an earlier pass of
                             // this loop moves the cut-off forward.
-                            TimeSpan lastTime = ChannelDataVMCollection[channelVMUsed].LastTimeStampChart;
+                            TimeSpan lastTime = ChannelDataVMCollection[channelIndex].LastTimeStampChart;
 
                             // A gap is only checked on the first sample of a group, and never on
                             // the first batch after a fresh start. TimeSpan.MinValue means the
@@ -327,7 +327,7 @@ namespace AC30Scope.ViewModels
                             // in time.
                             if (chData.TimeStamp.TotalMilliseconds > lastTime.TotalMilliseconds)
                             {
-                                ChannelDataVMCollection[channelVMUsed].AddSeriesData(chData, addNull, firstData);
+                                ChannelDataVMCollection[channelIndex].AddSeriesData(chData, addNull, firstData);
                             }
 
                             // The null break applies to the first added sample only; later samples
@@ -335,7 +335,7 @@ namespace AC30Scope.ViewModels
                             addNull = false;
                             firstData = false;
                         }
-                        channelVMUsed++;
+                        channelIndex++;
                     }
                     // Runs after every batch so that in time-window mode the view follows the
                     // newest data.
@@ -376,7 +376,7 @@ namespace AC30Scope.ViewModels
                         // Whole seconds only: 10,000,000 ticks is one second, so a 12.7 s capture
                         // sets 12. Setting TimeWindowSecs here does not move the axis again,
                         // because this branch runs only when ShowTimeWindow is off.
-                        TimeWindowSecs = (uint)((maxDate - minDate).Ticks / 10000000);
+                        TimeWindowSecs = (uint)((maxDate - minDate).Ticks / TimeSpan.TicksPerSecond);
                         XAxis.VisibleRange = new TimeSpanRange(minDate, maxDate);
                     }
                 }
@@ -834,14 +834,14 @@ namespace AC30Scope.ViewModels
                     {
                         List<IChartDataObject> lstTmp = new List<IChartDataObject>();
 
-                        foreach (TimeSpan xVal in ((IDataSeries<TimeSpan, double>)((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries)).XValues)
+                        foreach (TimeSpan xVal in ((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries).XValues)
                         {
                             lstTmp.Add(new TmpCharData(xVal, null));
                         }
                         int ii = 0;
                         // Y values are matched to X values by position, so both series must have
                         // the same length.
-                        foreach (double yVal in ((IDataSeries<TimeSpan, double>)((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries)).YValues)
+                        foreach (double yVal in ((IXyDataSeries<TimeSpan, double>)cdVM.DataSeries).YValues)
                         {
                             lstTmp[ii].Value = (float)yVal;
                             ii++;

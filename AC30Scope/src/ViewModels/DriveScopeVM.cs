@@ -44,7 +44,7 @@ namespace AC30Scope.ViewModels
         /// <summary>
         /// Without a drive scope the sample number falls back to 1.
         /// </summary>
-        public uint SampleNumber { get { return DriveScope == null ? (uint)1 : DriveScope.SampleNumber; } }
+        public uint SampleNumber { get { return DriveScope == null ? 1 : DriveScope.SampleNumber; } }
 
         internal void ShowAllChannels(bool show)
         {
@@ -149,7 +149,7 @@ namespace AC30Scope.ViewModels
                         foreach (var itm in chnl)
                         {
                             // We have a channel for this, so add the data to it
-                            ((XyDataSeries<TimeSpan, double>)ChannelDataVMCollection[i].DataSeries).Append(itm.TimeStamp, (double)itm.Value.Value);
+                            ((XyDataSeries<TimeSpan, double>)ChannelDataVMCollection[i].DataSeries).Append(itm.TimeStamp, itm.Value.Value);
                         }
                     }
                     i++;
@@ -215,10 +215,10 @@ namespace AC30Scope.ViewModels
         {
             foreach (var item in ChannelDataVMCollection)
             {
-                IRange xRange = item.YAxis.DataRange;
+                IRange yRange = item.YAxis.DataRange;
                 // With auto zoom the axis shows the full data range of its series.
                 if (item.AutoZoom)
-                    item.YAxis.VisibleRange = xRange;
+                    item.YAxis.VisibleRange = yRange;
                 else
                 {
                     // Manual zoom writes Max and Min on the existing range object rather than
@@ -325,8 +325,8 @@ namespace AC30Scope.ViewModels
             {
                 // Only the first element of OldItems is read; axes are matched by Id, not by
                 // reference, so an equal-Id axis from another collection is the one removed.
-                var newItem = e.OldItems[0] as IAxis;
-                var item = this.Where(s => s.Id == newItem.Id).FirstOrDefault();
+                var oldItem = e.OldItems[0] as IAxis;
+                var item = this.Where(s => s.Id == oldItem.Id).FirstOrDefault();
                 if (item != null)
                     Remove(item);
             }
@@ -346,12 +346,12 @@ namespace AC30Scope.ViewModels
         {
             if (DispatcherCheckAccess())
             {
-                // UpgradeToWriterLock with -1 waits with no timeout, and the cookie it returns
+                // UpgradeToWriterLock with Timeout.Infinite waits with no timeout, and the cookie it returns
                 // must be passed back to DowngradeFromWriterLock so the lock returns to the state
                 // it had before the change.
-                var l = _lock.UpgradeToWriterLock(-1);
+                var lockCookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
                 base.ClearItems();
-                _lock.DowngradeFromWriterLock(ref l);
+                _lock.DowngradeFromWriterLock(ref lockCookie);
         }
             else
         {
@@ -368,9 +368,9 @@ namespace AC30Scope.ViewModels
         {
             if(DispatcherCheckAccess())
             {
-                var l = _lock.UpgradeToWriterLock(-1);
+                var lockCookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
                 base.Add(item);
-                _lock.DowngradeFromWriterLock(ref l);
+                _lock.DowngradeFromWriterLock(ref lockCookie);
         }
             else
         {
@@ -403,9 +403,9 @@ namespace AC30Scope.ViewModels
                 if (index > Count)
                     return;
 
-                var l = _lock.UpgradeToWriterLock(-1);
+                var lockCookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
                 base.InsertItem(index, item);
-                _lock.DowngradeFromWriterLock(ref l);
+                _lock.DowngradeFromWriterLock(ref lockCookie);
             }
             else
             {
@@ -435,9 +435,9 @@ namespace AC30Scope.ViewModels
                 if (oldIndex >= Count | newIndex >= Count | oldIndex == newIndex)
                     return;
 
-                var l = _lock.UpgradeToWriterLock(-1);
+                var lockCookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
                 base.MoveItem(oldIndex, newIndex);
-                _lock.DowngradeFromWriterLock(ref l);
+                _lock.DowngradeFromWriterLock(ref lockCookie);
             }
             else
             {
@@ -467,9 +467,9 @@ namespace AC30Scope.ViewModels
                 if (index >= Count)
                     return;
 
-                var l = _lock.UpgradeToWriterLock(-1);
+                var lockCookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
                 base.RemoveItem(index);
-                _lock.DowngradeFromWriterLock(ref l);
+                _lock.DowngradeFromWriterLock(ref lockCookie);
             }
             else
             {
@@ -484,9 +484,9 @@ namespace AC30Scope.ViewModels
         {
             if (DispatcherCheckAccess())
             {
-                var l = _lock.UpgradeToWriterLock(-1);
+                var lockCookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
                 base.SetItem(index, item);
-                _lock.DowngradeFromWriterLock(ref l);
+                _lock.DowngradeFromWriterLock(ref lockCookie);
             }
             else
             {

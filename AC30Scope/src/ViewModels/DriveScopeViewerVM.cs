@@ -171,7 +171,7 @@ namespace AC30Scope.ViewModels
         /// Only one TimeSpanAxis instance exists for the life of this object; the constructor sets
         /// its formats and range handler, and Dispose removes the handler.
         /// </summary>
-        public SciChart.Charting.Visuals.Axes.TimeSpanAxis XAxis { get => this.xAxis; }
+        public TimeSpanAxis XAxis { get => this.xAxis; }
         /// <summary>
         /// Collection of Y axes for each of the attached channels to the drive, used for the Chart view
         /// </summary>
@@ -211,7 +211,7 @@ namespace AC30Scope.ViewModels
         /// Width of the sliding window in seconds; e.g. with 30 and the last sample at 00:02:00,
         /// SetTimeBaseExtent shows 00:01:30 to 00:02:00.
         /// </summary>
-        private double timeWindowSecs = (double)30;
+        private double timeWindowSecs = 30;
 
         /// <summary>
         /// Returns/Sets the value for the Time Window selector
@@ -252,7 +252,7 @@ namespace AC30Scope.ViewModels
         }
 
 
-        private SciChart.Charting.Visuals.Axes.TimeSpanAxis xAxis = new SciChart.Charting.Visuals.Axes.TimeSpanAxis();
+        private TimeSpanAxis xAxis = new TimeSpanAxis();
 
 
         /// <summary>
@@ -504,11 +504,11 @@ namespace AC30Scope.ViewModels
                             // ranges are compared as double.
                             if ((double)rng.Max > (double)cm.YAxis.VisibleRange.Max)
                             {
-                                cm.YAxis.VisibleRange.Max = (double)rng.Max;
+                                cm.YAxis.VisibleRange.Max = rng.Max;
                             }
                             if ((double)rng.Min < (double)cm.YAxis.VisibleRange.Min)
                             {
-                                cm.YAxis.VisibleRange.Min = (double)rng.Min;
+                                cm.YAxis.VisibleRange.Min = rng.Min;
                             }
                         }
                     }
@@ -608,12 +608,12 @@ namespace AC30Scope.ViewModels
         {
             // Builds one named list of rows per channel for the spreadsheet service, keyed by
             // drive, channel name and units.
-            Dictionary<string,List<IChartDataObject>> factoryCharts = new Dictionary<string, List<IChartDataObject>> ();
+            Dictionary<string,List<IChartDataObject>> data = new Dictionary<string, List<IChartDataObject>> ();
             foreach (ChannelDataVM vm in this.ChannelDataVMCollection)
             {
                 List<IChartDataObject> itemData = new List<IChartDataObject>();
                 // First pass: one row per X value, with its value still null.
-                foreach (var timespan in ((IDataSeries<TimeSpan, double>)(vm.DataSeries as IXyDataSeries<TimeSpan, double>)).XValues)
+                foreach (var timespan in (vm.DataSeries as IXyDataSeries<TimeSpan, double>).XValues)
                 {
                     itemData.Add(new TmpCharData(timespan, null));
                 }
@@ -622,7 +622,7 @@ namespace AC30Scope.ViewModels
                 // Second pass fills values by position, so row i gets Y value i; this relies on
                 // the series holding as many Y values as X values, and each double is narrowed to
                 // float.
-                foreach (var value in ((IDataSeries<TimeSpan, double>)(vm.DataSeries as IXyDataSeries<TimeSpan, double>)).YValues)
+                foreach (var value in (vm.DataSeries as IXyDataSeries<TimeSpan, double>).YValues)
                 {
                     itemData[timeIndex].Value = (float)value;
                     timeIndex++;
@@ -630,16 +630,16 @@ namespace AC30Scope.ViewModels
 
                 // e.g. drive D1, channel Speed, units rpm gives "D1:Speed (rpm)"; without units
                 // the key is "D1:Speed".
-                string factoryId = vm.DriveName + ":" + vm.Name + (!string.IsNullOrEmpty(vm.Units) ? " (" + vm.Units + ")" : string.Empty);
-                if (factoryCharts.ContainsKey(factoryId))
+                string name = vm.DriveName + ":" + vm.Name + (!string.IsNullOrEmpty(vm.Units) ? " (" + vm.Units + ")" : string.Empty);
+                if (data.ContainsKey(name))
                 {
                     // A repeated key gets the channel number appended, e.g. "D1:Speed (rpm)3"; if
                     // that key is also taken, Dictionary.Add throws ArgumentException.
-                    factoryId += vm.ChannelNo;
+                    name += vm.ChannelNo;
                 }
-                factoryCharts.Add(factoryId, itemData);
+                data.Add(name, itemData);
             }
-            this.printService.ExportToExcel(factoryCharts);
+            this.printService.ExportToExcel(data);
         }
 
 
@@ -753,13 +753,13 @@ namespace AC30Scope.ViewModels
             // Each channel object gets its position (0, 1, 2 ...) written into Index, the same
             // order in which ReadScopeData fills the series.
             uint count = 0;
-            foreach (IScopeChannel3 data in multiDriveScope.ChannelCollection)
+            foreach (IScopeChannel3 channel in multiDriveScope.ChannelCollection)
             {
-                data.Index = count;
-                ChannelDataVM vm = new ChannelDataVM(1, data);
+                channel.Index = count;
+                ChannelDataVM vm = new ChannelDataVM(1, channel);
                 vm.DataSeries = new XyDataSeries<TimeSpan, double>();
                 // shorten the series name to create more screen real estate
-                vm.DataSeries.SeriesName = data.ParentDriveName + ":" + data.Name + (string.IsNullOrEmpty(data.Units) ? string.Empty : "(" + data.Units + ")");
+                vm.DataSeries.SeriesName = channel.ParentDriveName + ":" + channel.Name + (string.IsNullOrEmpty(channel.Units) ? string.Empty : "(" + channel.Units + ")");
                 // Auto resampling lets SciChart reduce the points it draws for long recordings.
                 vm.ResamplingMode = SciChart.Data.Numerics.ResamplingMode.Auto;
                 this.ChannelDataVMCollection.Add(vm);
