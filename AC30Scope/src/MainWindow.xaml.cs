@@ -1,5 +1,4 @@
 using AC30Scope.ViewModels;
-using Seldelio.DctEthernetComms.Interfaces;
 using Seldelio.DctEthernetComms.Scope;
 using SciChart.Charting.Visuals;
 using System;
@@ -48,7 +47,7 @@ namespace AC30Scope
 
                 if (vm != null)
                 {
-                    ((IRequestCloseViewModel)vm).RequestClose += new RoutedEventHandler(MainWindow_RequestClose);
+                    vm.RequestClose += new RoutedEventHandler(MainWindow_RequestClose);
                 }
             }
 

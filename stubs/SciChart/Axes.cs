@@ -131,8 +131,6 @@ namespace SciChart.Charting.Visuals.Axes
 
 namespace SciChart.Charting.Visuals.Events
 {
-    using SciChart.Data.Model;
-
     /// <summary>
     /// Carries an axis's new visible range.
     /// </summary>

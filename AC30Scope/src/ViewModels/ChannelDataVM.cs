@@ -34,7 +34,7 @@ namespace AC30Scope.ViewModels
 		private IScopeChannel2 channel;
 		private string driveName;
 		private int decimalPlaces = 4;
-		private bool flag;
+		private bool handlingVisibleRangeChange;
 		private bool lineWidthAdornerIsVisible;
 		private bool channelMinMaxAdornerIsVisible;
 
@@ -396,10 +396,10 @@ namespace AC30Scope.ViewModels
 
 		private void YAxis_VisibleRangeChanged(object sender, VisibleRangeChangedEventArgs e)
 		{
-			if (!flag)
+			if (!handlingVisibleRangeChange)
 			{
-				flag = true;
-				flag = false;
+				handlingVisibleRangeChange = true;
+				handlingVisibleRangeChange = false;
 			}
 		}
 

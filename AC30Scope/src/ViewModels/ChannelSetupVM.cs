@@ -266,7 +266,7 @@ namespace AC30Scope.ViewModels
                 }
                 else
                 {
-                    vmChannel.DataSeries.SeriesName = channel.ParentDriveName + ":" + channel.Name + (String.IsNullOrEmpty(channel.Units) ? string.Empty : " (" + channel.Units + ")"); ;
+                    vmChannel.DataSeries.SeriesName = channel.ParentDriveName + ":" + channel.Name + (String.IsNullOrEmpty(channel.Units) ? string.Empty : " (" + channel.Units + ")");
                 }
             }
             // Resume processing channel changed notifications
@@ -458,8 +458,8 @@ namespace AC30Scope.ViewModels
         {
             // Suggested default name, for example "4 Ch. " followed by the drive name for four
             // channels.
-            string ver = ChannelCount.ToString() + " Ch. " + this.DriveScope.ParentDriveName;
-            Views.SavedChannelSetupNameCW dlg = new Views.SavedChannelSetupNameCW(ver);
+            string suggestedName = ChannelCount.ToString() + " Ch. " + this.DriveScope.ParentDriveName;
+            Views.SavedChannelSetupNameCW dlg = new Views.SavedChannelSetupNameCW(suggestedName);
             dlg.Owner = Application.Current.MainWindow;
             bool? result = dlg.ShowDialog();
 

@@ -138,9 +138,6 @@ namespace AC30Scope.ViewModels
 
                 driveChart.Dispose();
 
-                foreach (ChannelDataVM channelDataVM in ChannelDataVMCollection)
-                {
-                }
                 ChannelDataVMCollection.Clear();
             }
             OnPropertyChanged("WebServerEnabled");

@@ -154,13 +154,13 @@ namespace AC30Scope.ViewModels
         /// Are all the requirements satisfied for this function to execute.
         /// Some of these commands require a selected drive, the others do not.
         /// </summary>
-        /// <param name="messageType"></param>
+        /// <param name="commandName"></param>
         /// <returns></returns>
-        bool CanExecuteDriveScanCommand(DriveScanCommandName messageType)
+        bool CanExecuteDriveScanCommand(DriveScanCommandName commandName)
         {
             // FIND and any unlisted name are always allowed; for example, WINK with no drive
             // selected returns false and its button is disabled.
-            switch (messageType)
+            switch (commandName)
             {
                 case DriveScanCommandName.WINK:
                 case DriveScanCommandName.GOTOWEBPAGE:
@@ -173,11 +173,11 @@ namespace AC30Scope.ViewModels
         /// <summary>
         /// Call a function or set the next viewmodel.
         /// </summary>
-        /// <param name="messageType">Name of the command that is executing</param>
-        void ExecuteDriveScanCommand(DriveScanCommandName messageType)
+        /// <param name="commandName">Name of the command that is executing</param>
+        void ExecuteDriveScanCommand(DriveScanCommandName commandName)
         {
             // Names without a case fall through and do nothing.
-            switch (messageType)
+            switch (commandName)
             {
                 case DriveScanCommandName.FIND:
                     driveBrowser.FindDrives();

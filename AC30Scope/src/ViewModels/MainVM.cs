@@ -258,13 +258,13 @@ namespace AC30Scope.ViewModels
             // The null checks skip children that were never read, so only created ones are
             // disposed.
             if (this.driveChartVM != null)
-                ((IDisposable)this.driveChartVM).Dispose();
+                this.driveChartVM.Dispose();
 
             if (this.driveScanVM != null)
-                ((IDisposable)this.driveScanVM).Dispose();
+                this.driveScanVM.Dispose();
 
             if (this.driveScopeCollectionVM != null)
-                ((IDisposable)this.driveScopeCollectionVM).Dispose();
+                this.driveScopeCollectionVM.Dispose();
         }
     }
 }

@@ -14,7 +14,7 @@ namespace AC30Scope.Views
         public EditChannelsCW()
         {
             InitializeComponent();
-            this.KeyDown += new KeyEventHandler(NewEditNeedCW_KeyDown);
+            this.KeyDown += new KeyEventHandler(EditChannelsCW_KeyDown);
             this.Loaded += new RoutedEventHandler(EditChannelsCW_Loaded);
         }
 
@@ -24,7 +24,7 @@ namespace AC30Scope.Views
     
         }
 
-        void NewEditNeedCW_KeyDown(object sender, KeyEventArgs e)
+        void EditChannelsCW_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
