@@ -104,23 +104,23 @@ namespace Seldelio.DctEthernetComms.DCT
             if (udpReply == null) return;
             // Throws if the sender is not a SeldelioUdpClient, because the "as" cast gives null and
             // the adapter fields are then read from it.
-            ISimpleDriveInfo tmp = new SimpleDriveInfo(udpReply, senderAsSeldelioUdpClient.AdapterIpAddress, senderAsSeldelioUdpClient.AdapterSubnetMask, senderAsSeldelioUdpClient.AdapterName);
+            ISimpleDriveInfo driveInfo = new SimpleDriveInfo(udpReply, senderAsSeldelioUdpClient.AdapterIpAddress, senderAsSeldelioUdpClient.AdapterSubnetMask, senderAsSeldelioUdpClient.AdapterName);
 
             lock (_driveListLocker)
             {
                 //Stops Duplications..
-                if (!DriveList.Contains(tmp))
+                if (!DriveList.Contains(driveInfo))
                 {
                     // ObservableCollection is bound to the WPF UI, so it is changed only on the
                     // dispatcher thread; Invoke blocks this receive thread while the lock is still
                     // held.
                     Application.Current.Dispatcher.Invoke(delegate
                     {
-                        DriveList.Add(tmp);
-                        if (((ISimpleDriveInfo3)tmp).MacIdString == this.refreshMacId)
+                        DriveList.Add(driveInfo);
+                        if (((ISimpleDriveInfo3)driveInfo).MacIdString == this.refreshMacId)
                         {
                             this.refreshMacId = null;
-                            SelectedDrive = tmp;
+                            SelectedDrive = driveInfo;
                         }
                     });
                 }

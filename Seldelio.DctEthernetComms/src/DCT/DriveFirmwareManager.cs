@@ -151,8 +151,7 @@ namespace Seldelio.DctEthernetComms.DCT
                     {
                         try
                         {
-                            byte[] temp = File.ReadAllBytes(fn);
-                            IFirmwareFile1 ff1 = new FirmwareFile(temp);
+                            IFirmwareFile1 ff1 = new FirmwareFile(File.ReadAllBytes(fn));
                             IFirmware newFw = new Firmware(ff1, fn);
                             FirmwareVersions.Add(newFw);
                         }
@@ -162,8 +161,7 @@ namespace Seldelio.DctEthernetComms.DCT
                     {
                         try
                         {
-                            byte[] temp = File.ReadAllBytes(fn);
-                            IFirmwareFile1 ff1 = new FirmwareFile(temp);
+                            IFirmwareFile1 ff1 = new FirmwareFile(File.ReadAllBytes(fn));
                             IFirmware newFw = new Firmware(ff1, fn);
                             FirmwareVersions.Add(newFw);
                         }

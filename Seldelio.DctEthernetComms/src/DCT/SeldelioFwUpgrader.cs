@@ -201,8 +201,8 @@ namespace Seldelio.DctEthernetComms.DCT
                 System.Text.Encoding.ASCII.GetBytes(len.ToString()).CopyTo(fileStreamLength, 0);
                 fileStreamLength.CopyTo(flashUpgradeRequestHeaderBytes, 64);
                 // BinaryReader.ReadBytes reads on until it has the whole length or the stream ends.
-                byte[] snapfileByte = new BinaryReader(myStream).ReadBytes(len);
-                FirmwareFile firmwareFile = new FirmwareFile(snapfileByte);
+                byte[] fileBytes = new BinaryReader(myStream).ReadBytes(len);
+                FirmwareFile firmwareFile = new FirmwareFile(fileBytes);
                 firmareHeaderBytes = firmwareFile.FirmwareHeaderBytes;
                 firmwareProgramBytes = firmwareFile.FirmwareProgramBytes;
                 FirmwareVersion = firmwareFile.FwVersion;

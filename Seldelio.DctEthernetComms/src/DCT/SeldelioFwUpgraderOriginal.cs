@@ -460,8 +460,8 @@ namespace Seldelio.DctEthernetComms.DCT
                 byte[] fileStreamLength = new byte[64];
                 Encoding.ASCII.GetBytes(len.ToString()).CopyTo(fileStreamLength, 0);
                 fileStreamLength.CopyTo(flashUpgradeRequestHeaderBytes, 64);
-                byte[] snapfileByte = new BinaryReader(myStream).ReadBytes(len);
-                FirmwareFile firmwareFile = new FirmwareFile(snapfileByte);
+                byte[] fileBytes = new BinaryReader(myStream).ReadBytes(len);
+                FirmwareFile firmwareFile = new FirmwareFile(fileBytes);
                 firmareHeaderBytes = firmwareFile.FirmwareHeaderBytes;
                 firmwareProgramBytes = firmwareFile.FirmwareProgramBytes;
                 FirmwareVersion = firmwareFile.FwVersion;

@@ -3,7 +3,6 @@
  * it through its property.
  */
 using System;
-using Seldelio.DctEthernetComms.Protocols.Messages;
 
 namespace Seldelio.DctEthernetComms.Protocols.Messages
 {
