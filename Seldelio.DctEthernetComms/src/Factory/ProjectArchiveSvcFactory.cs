@@ -175,19 +175,12 @@ namespace Seldelio.DctEthernetComms.Factory
         /// </summary>
         public IMultiDriveScope CreateMultiDriveScope()
         {
-            IMultiDriveScope multiDriveScope;
-            multiDriveScope = new MultiDriveScope(this);
-
-            return multiDriveScope;
+            return new MultiDriveScope(this);
         }
 
         public IScopeSamplingAndTriggerManager CreateScopeSamplingManager(ISimpleDriveInfo5 drive)
         {
-            IScopeSamplingAndTriggerManager scopeSamplingAndTriggerManager;
-
-            scopeSamplingAndTriggerManager = new ScopeSamplingAndTriggerManager(drive, this.CreateDriveParameterServiceProxy());
-
-            return scopeSamplingAndTriggerManager;
+            return new ScopeSamplingAndTriggerManager(drive, this.CreateDriveParameterServiceProxy());
         }
       
         public void DestroyDriveBrowser()

@@ -74,7 +74,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
         /// Start time of the current transfer. It is shared by all operations, so starting a second
         /// transfer before the first finishes resets the speed calculation for both.
         /// </summary>
-        private TimeSpan timer = new TimeSpan();
+        private TimeSpan transferStartTime = new TimeSpan();
         /// <summary>
         /// Only one transfer can be tracked at a time; each start method overwrites this field, and a
         /// completion releases its client only while this field still holds it.
@@ -99,7 +99,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                                              HttpUtility.UrlEncode(sourceFolder +sourceFilename));
 
             // Used for Timer Calculation on Progress
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
 
             object state = new CopyObject() { ipAddress = ipaddress, 
                                               DestinationDisk = destinationDisk, 
@@ -174,7 +174,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
             byte[] dataBytes = webClient.Encoding.GetBytes(data);
 
             // Used for Timer Calculation on Progress
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
 
             // A fresh object is passed as user state only to satisfy the overload; the completion
             // handler does not read it.
@@ -220,7 +220,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
             // would not be separated from the terminator.
             bytes.AddRange(boundryEndBytes);
 
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
 
             webClient.UploadDataAsync(new Uri(formedUri), "POST", bytes.ToArray(), new object());
         }
@@ -290,7 +290,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
             if (UploadProgress != null)
             {
                 // Timers needed to calculate KBs per second
-                double timeinterval = DateTime.Now.TimeOfDay.TotalMilliseconds - timer.TotalMilliseconds;
+                double timeinterval = DateTime.Now.TimeOfDay.TotalMilliseconds - transferStartTime.TotalMilliseconds;
                 double bytesSent = e.BytesSent;
                 // Bytes per millisecond times 1000 gives bytes per second, despite the name, e.g.
                 // 51200 bytes after 2000 ms gives 25600. An interval of zero gives infinity.
@@ -321,7 +321,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                                              HttpUtility.UrlEncode(sourceFolder + sourceFilename));
 
             // Used for Timer Calculation on Progress
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
             
             // The device writes straight to the local path; on failure the handler below reports
             // the error.
@@ -344,7 +344,7 @@ namespace Seldelio.DctEthernetComms.FileTransfer
                                              HttpUtility.UrlEncode(sourceFolder + sourceFilename));
 
             // Used for Timer Calculation on Progress
-            timer = DateTime.Now.TimeOfDay;
+            transferStartTime = DateTime.Now.TimeOfDay;
             
             webClient.DownloadFileAsync(new Uri(formedUri), destinationFolder + destinationFilename);
         }
@@ -409,10 +409,10 @@ namespace Seldelio.DctEthernetComms.FileTransfer
             if (DownloadProgress != null)
             {
                 // Timers needed to calculate KBs per second
-                double timeinterval = DateTime.Now.TimeOfDay.TotalMilliseconds - timer.TotalMilliseconds;
-                // Despite the name this holds bytes received; the speed is bytes per second.
-                double bytesSent = e.BytesReceived;
-                double kbPerSec = (bytesSent * 1000) / timeinterval;
+                double timeinterval = DateTime.Now.TimeOfDay.TotalMilliseconds - transferStartTime.TotalMilliseconds;
+                // The speed is bytes per second.
+                double bytesReceived = e.BytesReceived;
+                double kbPerSec = (bytesReceived * 1000) / timeinterval;
                 // Send Progress to subscribers
                 DownloadProgress(this, new DownloadProgressEventArgs(e.BytesReceived, e.TotalBytesToReceive, kbPerSec)); 
              }

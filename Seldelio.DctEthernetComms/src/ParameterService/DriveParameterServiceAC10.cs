@@ -331,7 +331,7 @@ namespace Seldelio.DctEthernetComms.ParameterService
             string address = String.Format(SET_PARAMETER_VALUE, ipaddress.ToString(), tag.ToString(), value);// "V4656=10";
 
             HttpWebRequest request = HttpFactory.CreateGet(new Uri(address));
-            string response = GetResponse(request);
+            GetResponse(request);
         }
         catch
         {
