@@ -298,8 +298,8 @@ namespace Seldelio.DctEthernetComms.Scope
             IEnumerable<IEnumerable<IChartDataObject>> res = null;
             // The channel setup stored with the data is applied before returning, so the data
             // lines up with matching channels.
-            var x = SaveScopeDataManager.ReadScopeDataFromFile(out res, out scopeDataFileName);
-            UpdateChannelSetup(x.ToList());
+            var scopeChannels = SaveScopeDataManager.ReadScopeDataFromFile(out res, out scopeDataFileName);
+            UpdateChannelSetup(scopeChannels.ToList());
             return res;
         }
 
@@ -312,10 +312,10 @@ namespace Seldelio.DctEthernetComms.Scope
             try
             {
                 //read saved chanel setup from SaveScopeManger
-                ISaveChannelSetup tdc = SaveScopeDataManager.SelectedSavedChannelSetup;
-                if (tdc != null)
+                ISaveChannelSetup channelSetup = SaveScopeDataManager.SelectedSavedChannelSetup;
+                if (channelSetup != null)
                 {
-                    UpdateChannelSetup(tdc.ScopeChannelList);
+                    UpdateChannelSetup(channelSetup.ScopeChannelList);
                 }
             }
             catch { }
@@ -378,8 +378,7 @@ namespace Seldelio.DctEthernetComms.Scope
             ChartDataCollection.Clear();
             for (int i = 0; i < numberOfChannels; i++)
             {
-                var list = new List<IChartDataObject>();
-                ChartDataCollection.Add(list);
+                ChartDataCollection.Add(new List<IChartDataObject>());
             }
         }
 
@@ -401,7 +400,7 @@ namespace Seldelio.DctEthernetComms.Scope
         private bool GetParameterBoolValue(ISimpleDriveInfo5 drive, long tag)
         {
             IParameterValueInfo value = parameterSvc.GetParameterValueInfo(drive, tag);
-            return value.Value == "1" ? true : false;
+            return value.Value == "1";
         }
 
         private string GetParameterEnumValue(ISimpleDriveInfo5 drive, long tag)

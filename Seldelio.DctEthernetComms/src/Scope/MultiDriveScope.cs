@@ -106,9 +106,9 @@ namespace Seldelio.DctEthernetComms.Scope
         public IEnumerable<IEnumerable<IChartDataObject>> ReadScopeDataFromFile(out string scopeDataFileName)
         {
             // The loaded data is kept in a field as well as returned.
-            var tmp = SaveScopeDataManager.ReadScopeDataFromFile(out scopeDataAllChannels, out scopeDataFileName);
+            var scopeChannels = SaveScopeDataManager.ReadScopeDataFromFile(out scopeDataAllChannels, out scopeDataFileName);
 
-            UpdateChannelSetup(tmp.ToList());
+            UpdateChannelSetup(scopeChannels.ToList());
             return scopeDataAllChannels;
         }
 
@@ -255,16 +255,16 @@ namespace Seldelio.DctEthernetComms.Scope
         {
             // True when any scope is still capturing; threads are aborted only once every scope
             // has stopped.
-            bool allStopped = false;
+            bool anyCapturing = false;
             foreach (IDriveScope1 driveScope in scopes.Values)
             {
                 if (driveScope.ScopeCapturing)
                 {
-                    allStopped = true;
+                    anyCapturing = true;
                     break;
                 }
             }
-            if (!allStopped) KillScopeThreads();
+            if (!anyCapturing) KillScopeThreads();
         }
 
         /// <summary>

@@ -84,8 +84,7 @@ namespace Seldelio.DctEthernetComms.Scope
         public IScopeChannel SetChannel(IEnumerable<IScopeChannel> scopeChannels, uint channelNo, long parameterTag)
         {
             var channelTagsIndex = (int)channelNo - 1;
-            var driveInfo = this.drive;
-            this.SetParameterValue(driveInfo, this.SCOPE_CHANNEL_ADDRESS_2 + channelTagsIndex, parameterTag.ToString("X"));
+            this.SetParameterValue(this.drive, this.SCOPE_CHANNEL_ADDRESS_2 + channelTagsIndex, parameterTag.ToString("X"));
 
             var channel = scopeChannels.Where(c => c.ChannelNo == channelNo).FirstOrDefault() as IScopeChannel3;
 

@@ -23,9 +23,9 @@ namespace Seldelio.DctEthernetComms.Scope
 
        public void AddChannelSetup(IEnumerable<IScopeChannel> scopeChannels)
        {
-           foreach (var chart in scopeChannels)
+           foreach (var scopeChannel in scopeChannels)
            {
-               ScopeChannels.Add((ScopeChannel)chart);
+               ScopeChannels.Add((ScopeChannel)scopeChannel);
            }
        }
 

@@ -149,9 +149,7 @@ namespace Seldelio.DctEthernetComms.Scope
                     stackFrequency = stackFrequency.Replace(".",
                         CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator);
 
-                    var result = decimal.Parse(stackFrequency, CultureInfo.CurrentUICulture);
-
-                    return result;
+                    return decimal.Parse(stackFrequency, CultureInfo.CurrentUICulture);
                 }
                 catch
                 {
@@ -250,9 +248,7 @@ namespace Seldelio.DctEthernetComms.Scope
                 result = result.Replace(".",
                     CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator);
 
-                var r = float.Parse(result, CultureInfo.CurrentUICulture);
-
-                return r;
+                return float.Parse(result, CultureInfo.CurrentUICulture);
             }
 
             set
@@ -361,22 +357,22 @@ namespace Seldelio.DctEthernetComms.Scope
                 {
                     if (TimeTick == TimeTickEnum.T1)
                     {
-                        this.SampleRateInMs = (decimal)this.SamplingNumber;
+                        this.SampleRateInMs = this.SamplingNumber;
                     }
                     else
                     {
-                        this.SampleRateInMs = ((decimal)this.SamplingNumber / (2M * this.StackFrequencykHz));
+                        this.SampleRateInMs = this.SamplingNumber / (2M * this.StackFrequencykHz);
                     }
                 }
                 else
                 {
                     if (TimeTick == TimeTickEnum.T1)
                     {
-                        this.SampleRateInMs = (decimal)this.SamplingNumber;
+                        this.SampleRateInMs = this.SamplingNumber;
                     }
                     else
                     {
-                        this.SampleRateInMs = ((decimal)this.SamplingNumber / (2M * this.StackFrequencykHz));
+                        this.SampleRateInMs = this.SamplingNumber / (2M * this.StackFrequencykHz);
                     }
                 }
 
@@ -399,9 +395,7 @@ namespace Seldelio.DctEthernetComms.Scope
             {
                 var value = this.parameterSvc.GetParameterValueInfo(driveInfo, tag);
                 var newValue = value.Value.Replace(" ", "_");
-                var enumValue = (T)Enum.Parse(typeof(T), newValue);
-
-                return enumValue;
+                return (T)Enum.Parse(typeof(T), newValue);
             }
             catch
             {
