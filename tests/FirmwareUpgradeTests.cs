@@ -134,11 +134,11 @@ namespace Seldelio.DctEthernetComms.Tests
                     using (System.Net.Sockets.TcpClient drive = listener.AcceptTcpClient())
                     {
                         var stream = drive.GetStream();
-                        stream.WriteByte(1);
+                        stream.WriteByte((byte)DriveState.ReadyToReceive);
                         Read(stream, 128);
-                        stream.WriteByte(3);
+                        stream.WriteByte((byte)DriveState.ClientHeaderReceived);
                         Read(stream, FirmwareFile.HeaderLength);
-                        stream.WriteByte(4);
+                        stream.WriteByte((byte)DriveState.FlashErased);
                         Read(stream, 1000);
                         drive.LingerState = new System.Net.Sockets.LingerOption(true, 0);
                     }

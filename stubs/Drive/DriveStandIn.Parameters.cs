@@ -1,5 +1,5 @@
 /*
- * Drive stand-in, part 1: the drive's parameters over HTTP on port 80 (see DriveStandIn.cs). It
+ * Drive stand-in: the drive's parameters over HTTP on port 80 (see DriveStandIn.cs). It
  * answers get_params.json, parameters.cgi and menus.json in the formats written at the top of the
  * library's DriveParameterServiceAC10, ParameterValueInfoCollection, ParameterNameInfoCollection
  * and Menu. The parameter list, defaults and menu tree come from Parameters.xml, embedded in this

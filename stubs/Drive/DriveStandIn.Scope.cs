@@ -1,5 +1,5 @@
 /*
- * Drive stand-in, part 5: the drive's scope (see DriveStandIn.cs), run through its scope
+ * Drive stand-in: the drive's scope (see DriveStandIn.cs), run through its scope
  * parameters as the library's ScopeProtocolBase describes, with the record format of
  * ScopeBufferMessage and the messages of WebSocketMessage:
  *   - a thread watches Scope Enable; while it is 1 it takes a record every sample period (time in
